@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using iSpyCentralDA;
+
+namespace iSpyCentral.admin
+{
+    public class config : Page
+    {
+        public string ListIdents = "";
+        public string InitVal;
+        public string InitHelp;
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (SessionObject.UserId == -1)
+            {
+                Response.Redirect("../login.aspx" + Shared.ReturnTo(HttpContext.Current), true);
+            }
+
+            var db = new dbEntities(Shared.ConnStr);
+            var lstContent = db.Contents.Where(p=>p.Name!="License").OrderBy(p => p.Name).ToList();
+            var ident = "";
+            if (Request.QueryString["ident"] != null)
+            {
+                ident = Request.QueryString["ident"];
+            }
+            Content firstOne = lstContent.First();
+            InitVal = firstOne.Content1;
+            InitHelp = firstOne.Help;
+            foreach (Content c in lstContent)
+            {
+                ListIdents += "<option value=\"" + c.ID + "\"";
+                if (ident == c.Name)
+                {
+                    ListIdents += " selected=\"selected\"";
+                    InitVal = c.Content1;
+                    InitHelp = c.Help;
+                }
+                ListIdents += " help=\"" + c.Help + "\">" + c.Name + "</option>";
+            }
+            db.Dispose();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Web.UI;
+using iSpyCentral;
+using iSpyCentralDA;
+
+namespace iSpyCentral.mobile
+{
+    public partial class Member : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            Response.Redirect("overview.aspx",true);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using iSpyCentralDA;
+using iSpyCentral;
+
+namespace selviRel.monitor
+{
+    public partial class _login : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (Request.QueryString["RT"] != null && SessionObject.RedirectOnCreate == "")
+                SessionObject.RedirectOnCreate = Request.QueryString["RT"];
+
+            if (SessionObject.LoggedIn)
+            {
+                string RT = SessionObject.RedirectOnCreate;
+                if (RT == "")
+                    RT = Request.QueryString["RT"];
+
+                if (string.IsNullOrEmpty(RT))
+                    RT = "/monitor";
+
+                Response.Redirect(RT);
+            }
+            if (Request.Cookies["un"] != null && Request.Cookies["pwd"] != null)
+            {
+                string username = Request.Cookies["un"].Value;
+                string password = Request.Cookies["pwd"].Value;
+                if (BusinessLogic.Login(username, password, Extensions.RemoteIP(HttpContext.Current)))
+                {
+                    string RT = SessionObject.RedirectOnCreate;
+                    if (RT == "")
+                        RT = Request.QueryString["RT"]; //back in
+                    if(RT != null)
+                        Response.Redirect(RT);
+                }
+            }
+            Response.Cache.SetExpires(DateTime.UtcNow.AddMinutes(-1));
+            Response.Cache.SetCacheability(HttpCacheability.NoCache);
+        }
+    }
+}
