@@ -9,6 +9,7 @@ using System.Web.Services;
 using System.Collections.Specialized;
 using System.Threading;
 using iSpyCentralDA;
+using Enums = iSpyCentralDA.Enums;
 
 namespace iSpyCentral.Webservices
 {

@@ -6,10 +6,10 @@ using System.Web.UI;
 
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using velleNixDA;
-using velleNix.mobile.controls;
+using iSpyCentralDA;
+using iSpyCentral.mobile.controls;
 
-namespace velleNix.mobile
+namespace iSpyCentral.mobile
 {
     public class Overview : Page
     {

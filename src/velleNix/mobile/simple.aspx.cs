@@ -4,9 +4,9 @@ using System.Web.UI;
 
 using
 
- velleNixDA;
+ iSpyCentralDA;
 
-namespace velleNix.mobile
+namespace iSpyCentral.mobile
 {
     public class simple : Page
     {

@@ -4,10 +4,10 @@ using System.Web;
 using System.Web.UI;
 
 using System.Web.UI.WebControls;
-using velleNixDA;
-using velleNix.mobile.controls;
+using iSpyCentralDA;
+using iSpyCentral.mobile.controls;
 
-namespace velleNix.mobile
+namespace iSpyCentral.mobile
 {
     public class talk : Page
     {

@@ -6,11 +6,11 @@ using System.Web.UI;
 
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using velleNixDA;
-using velleNix.mobile.controls;
+using iSpyCentralDA;
+using iSpyCentral.mobile.controls;
 using System.Text;
 
-namespace velleNix.mobile
+namespace iSpyCentral.mobile
 {
     public class Watchall : Page
     {

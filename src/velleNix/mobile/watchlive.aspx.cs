@@ -4,11 +4,11 @@ using System.Web;
 using System.Web.UI;
 
 using System.Web.UI.WebControls;
-using velleNixDA;
-using velleNix.mobile.controls;
+using iSpyCentralDA;
+using iSpyCentral.mobile.controls;
 using System.Globalization;
 
-namespace velleNix.mobile
+namespace iSpyCentral.mobile
 {
     public class Watchlive : Page
     {

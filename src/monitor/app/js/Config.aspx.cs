@@ -9,6 +9,7 @@ using System.Xml.XPath;
 using iSpyCentral;
 using iSpyCentralDA;
 using System.Linq;
+using Extensions = iSpyCentral.Extensions;
 
 namespace selviRel.monitor.app.js
 {

@@ -1,0 +1,5 @@
+<%@ Page Title="Users" Language="C#" MasterPageFile="~/admin/AdminMaster.Master" AutoEventWireup="true" Inherits="iSpyCentral.admin.users" %>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    <h1>Users</h1>
+    <p>Manage the user accounts of this iSpy Central site.</p>
+</asp:Content>
