@@ -49,15 +49,15 @@ namespace iSpyCentral
             if (u.AlertsSent >= DAL.Limit)
             {
                 Warning =
-                    "<p class=\"warning\">Warning, we have temporarily stopped sending email alerts as you have hit a 30 minute rate limit. <a href=\"?task=rac\">Reset Counter</a> (this prevents your inbox being flooded, the counter is reset automatically every 30 minutes)</p>";
+                    "<p class=\"warning\">Warning, we have temporarily stopped sending email alerts as you have hit a 30 minute rate limit. <a href=\"account.aspx?task=rac\">Reset Counter</a> (this prevents your inbox being flooded, the counter is reset automatically every 30 minutes)</p>";
             }
 
             RenderConnectedServers(u);
 
 
             string connectServerSql = "SELECT isa.ID, isa.EmailAddress, isa.UserID, isa.FromUserID, isa.Ident, u.Username, u.EmailAddress AS Expr1,";
-            connectServerSql = connectServerSql + " (SELECT COUNT(isc.ID) AS Expr1 FROM  dbEntities.ObjectLists AS isc WHERE (isc.UserID = isa.FromUserID) AND (isc.IsConnected = True)) AS ConnectedCount";
-            connectServerSql = connectServerSql + " FROM dbEntities.Accesses AS isa INNER JOIN dbEntities.Users AS u ON u.UserID = isa.FromUserID WHERE (isa.UserID = @userId)";
+            connectServerSql = connectServerSql + " (SELECT COUNT(isc.ID) AS Expr1 FROM  ObjectLists AS isc WHERE (isc.UserID = isa.FromUserID) AND (isc.IsConnected = True)) AS ConnectedCount";
+            connectServerSql = connectServerSql + " FROM Accesses AS isa INNER JOIN Users AS u ON u.UserID = isa.FromUserID WHERE (isa.UserID = @userId)";
             dc.Connection.Open();
             var Command = dc.Connection.CreateCommand();
             Command.CommandText = connectServerSql;
@@ -71,7 +71,7 @@ namespace iSpyCentral
                 int val = 0;
                 try
                 {
-                    val = (int) Dr["ConnectedCount"];
+                    val = Convert.ToInt32(Dr["ConnectedCount"]);
                 }
                 catch
                 {

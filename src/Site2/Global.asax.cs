@@ -95,7 +95,7 @@ namespace iSpyCentral
             var c = new dbEntities(Shared.ConnStr);
             try
             {
-                c.ExecuteStoreCommand("UPDATE ObjectLists SET IsConnected = 0 WHERE LastConnected<DATEADD(hour,-1,getutcdate())");
+                c.ExecuteStoreCommand("UPDATE ObjectLists SET IsConnected = 0 WHERE LastConnected<datetime('now','-1 hour')");
             }
             catch
             {

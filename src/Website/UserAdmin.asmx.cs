@@ -179,7 +179,7 @@ namespace iSpyCentral.Webservices
             if (!user.IsActive)
                 return "v.Suspended";
 
-            if (user.EnableReset)
+            if (!user.EnableReset)
                 return "v.PasswordResetDisabled";
 
 

@@ -1,7 +1,7 @@
 <%@ Page Title="Configuration" Language="C#" MasterPageFile="~/admin/AdminMaster.Master" AutoEventWireup="true" Inherits="iSpyCentral.admin.config" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <h1>Configuration</h1>
-    <p><label>Setting<br /><select id="ddlIdent" name="ddlIdent"><%= ListIdents %></select></label></p>
+    <p><label>Setting<br /><select id="ddlIdent" name="ddlIdent" onchange="location.href = 'config.aspx?ident=' + encodeURIComponent(this.options[this.selectedIndex].text)"><%= ListIdents %></select></label></p>
     <p id="help"><%= InitHelp %></p>
     <p><label>Value<br /><textarea id="txtValue" name="txtValue" rows="5" cols="60"><%= Server.HtmlEncode(InitVal) %></textarea></label></p>
 </asp:Content>

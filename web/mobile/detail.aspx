@@ -10,6 +10,7 @@
     <asp:PlaceHolder ID="pnlConnected" runat="server">
         <script type="text/javascript">
             <%= Jsinit %>
+            var ACCESSID = <%= AccessID %>, IVERSION = <%= iVersion %>;
             function cmd(c) { new Image().src = SERVERADDRESS + c + "?ot=" + OTID + "&oid=" + OID + "&auth=" + AUTH + "&r=" + Math.random(); }
             function Switch(on) { cmd(on ? "bringonline" : "takeoffline"); setTimeout(function () { location.reload(); }, 1500); }
             function RecordSwitch() { cmd("record"); }

@@ -8,6 +8,7 @@
         <uc:NotConnected ID="NotConnected1" runat="server" />
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="pnlConnected" runat="server">
+        <script type="text/javascript">var ACCESSID = <%= AccessID %>, IVERSION = <%= iVersion %>;</script>
         <p><%= ServerAddress %></p>
         <%= list %>
     </asp:PlaceHolder>

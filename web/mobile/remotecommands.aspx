@@ -9,6 +9,7 @@
         <uc:NotConnected ID="NotConnected1" runat="server" />
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="pnlConnected" runat="server">
+        <script type="text/javascript">var ACCESSID = <%= AccessID %>;</script>
         <p><%= ServerAddress %></p>
         <ul data-role="listview"><%= List %></ul>
     </asp:PlaceHolder>

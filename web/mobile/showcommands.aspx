@@ -14,7 +14,6 @@
             var PORT = <%= Port %>, ACCESSID = <%= AccessID %>;
         </script>
         <p><%= ServerAddress %></p>
-        <ul id="commands" data-role="listview"></ul>
     </asp:PlaceHolder>
 </div>
 </form>

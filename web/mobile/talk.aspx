@@ -10,6 +10,7 @@
     <asp:PlaceHolder ID="pnlConnected" runat="server">
         <script type="text/javascript">
             <%= Jsinit %>
+            var ACCESSID = <%= AccessID %>;
         </script>
         <p><%= ServerAddress %></p>
         <p>Talk to <%= ObjectName %> (port <%= Port %>).</p>

@@ -11,26 +11,10 @@
         <p><%= ServerAddress %></p>
         <p><%= Warnings %></p>
         <%= List %>
-        <div id="objects"></div>
         <script type="text/javascript">
             <%= Jsinit %>
-            var PORTS = [<%= JsPorts %>], WATCH = [<%= JsWatchInit %>], RESTRICTIP = "<%= RestrictIPAddress %>", ACCESSID = <%= AccessID %>;
+            var PORTS = [<%= JsPorts %>], WATCH = [<%= JsWatchInit %>], RESTRICTIP = "<%= RestrictIPAddress %>", ACCESSID = <%= AccessID %>, IVERSION = <%= iVersion %>;
             var OBJECTS = <%= Objects %>;
-            (function () {
-                var h = "";
-                for (var i = 0; i < OBJECTS.length; i++) {
-                    var s = OBJECTS[i];
-                    h += "<h3>" + s.section + "</h3>";
-                    for (var j = 0; j < s.rowItems.length; j++) {
-                        var o = s.rowItems[j];
-                        if (o.type == 2)
-                            h += "<a href=\"watchlive.aspx?port=" + o.port + "&id=" + o.id + "&otid=2&back=watchall" + (ACCESSID > 0 ? "&AccessID=" + ACCESSID : "") + "\" data-ajax=\"false\"><img src=\"" + o.thumbURL + "\" alt=\"" + o.name + "\" /></a> ";
-                        else
-                            h += "<p>" + o.name + (o.online ? " (online)" : " (offline)") + "</p>";
-                    }
-                }
-                document.getElementById("objects").innerHTML = h;
-            })();
         </script>
     </asp:PlaceHolder>
 </div>

@@ -10,6 +10,7 @@
     <asp:PlaceHolder ID="pnlConnected" runat="server">
         <script type="text/javascript">
             <%= Jsinit %>
+            var ACCESSID = <%= AccessID %>, IVERSION = <%= iVersion %>;
             var PTZID = "<%= PTZID %>", CAMID = "<%= CAMID %>", CAMPORT = "<%= CAMPORT %>", FEEDADDRESS = "<%= FeedAddress %>";
             function playaudio(id) { new Audio(SERVERADDRESS + "audio.mp3?oid=" + id + "&auth=" + AUTH).play(); }
         </script>

@@ -23,7 +23,7 @@
             x.onload = function () {
                 var r = null;
                 try { r = JSON.parse(x.responseText).d; } catch (e) { }
-                if (r === "OK") location.href = "/monitor/";
+                if (r === "OK") location.reload();
                 else document.getElementById("message").textContent = r || "Sign in failed";
             };
             x.send(JSON.stringify({ username: document.getElementById("username").value, password: document.getElementById("password").value }));

@@ -1,6 +1,9 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor.app.pages.api_access" %>
 <div id="api-access">
     <h2>API access</h2>
+<% if (U != null) { %>
+    <p>Signed in as <%= System.Web.HttpUtility.HtmlEncode(U.Username) %></p>
+<% } %>
 <% if (!string.IsNullOrEmpty(Err)) { %>
     <p class="error"><%= System.Web.HttpUtility.HtmlEncode(Err) %></p>
 <% } else { %>
