@@ -284,6 +284,10 @@ namespace Tests
                 {
                     return;
                 }
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
                 using (client)
                 using (var stream = client.GetStream())
                 {
