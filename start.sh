@@ -20,6 +20,7 @@ error_log $RUN/error.log;
 events { }
 http {
     access_log off;
+    client_max_body_size 4m;
     client_body_temp_path $RUN;
     fastcgi_temp_path $RUN;
     server {

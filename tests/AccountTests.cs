@@ -77,7 +77,7 @@ namespace Tests
             wrong.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", "wrong"));
             Assert.StartsWith("/login.aspx?RT=", wrong.Get("/settings.aspx").Location);
 
-            Assert.Equal("OK", wrong.Get("/test.aspx?un=remy&pwd=secret1").Body);
+            Assert.Equal("OK", wrong.Get("/test.aspx?un=Remy&pwd=secret1").Body);
             Assert.Equal("NOK", wrong.Get("/test.aspx?un=remy&pwd=wrong").Body);
         }
 
@@ -97,7 +97,7 @@ namespace Tests
                 Assert.Contains("User account not found.", send("nobody@example.com"));
                 Assert.Contains("Your account has been disabled by an administrator.", send("gone@example.com"));
                 Assert.Contains("Password reset is disabled for this account (protected).", send("kept@example.com"));
-                Assert.Contains("A password reset link has been sent.", send("forgot@example.com"));
+                Assert.Contains("A password reset link has been sent.", send("FORGOT@Example.com"));
                 string mail = sink.WaitFor(1);
                 Assert.Contains("To: forgot@example.com", mail);
                 var visitor = _site.NewBrowser();
@@ -142,6 +142,7 @@ namespace Tests
             Assert.Contains("Your details have been updated", Update(b, "txtUsername", "upd2", "txtMobile", "+44 7700 900099", "txtTimeZone", "+5.5", "chkPasswordReset", "").Body);
             Assert.Equal("upd2|447700900099|5.5|0", _site.Sql("SELECT Username, MobileNumber, TimeZone, EnableReset FROM Users WHERE EmailAddress = 'upd@example.com'"));
             Assert.Equal("OK", b.Get("/test.aspx?un=upd2&pwd=secret1").Body);
+            Assert.Equal("OK", b.Json("Unlock", new { password = "secret1" }));
             Assert.Contains("Your details have been updated", Update(b, "txtUsername", "upd2", "txtPassword", "newpass1", "txtPassword2", "newpass1").Body);
             Assert.Equal("OK", b.Get("/test.aspx?un=upd2&pwd=newpass1").Body);
             Assert.Equal("NOK", b.Get("/test.aspx?un=upd2&pwd=secret1").Body);

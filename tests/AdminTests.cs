@@ -1,3 +1,4 @@
+using System;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -60,6 +61,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ConfigSavesTheChosenSettingForTheAdministratorOnly()
+        {
+            string id = _site.Sql("SELECT ID FROM Contents WHERE Name = 'TwitterGreeting'");
+            var admin = SignIn("admin");
+            string page = admin.Get("/admin/config.aspx?ident=TwitterGreeting").Body;
+            Assert.Equal("/", SignIn("plain").SubmitPage(page, "/admin/config.aspx?ident=TwitterGreeting", "btnSave", "ddlIdent", id, "txtValue", "plain was here").Location);
+            Assert.Contains(">Hello from the porch</textarea>", admin.SubmitPage(page, "/admin/config.aspx?ident=TwitterGreeting", "btnSave", "ddlIdent", id, "txtValue", "Hello from the porch").Body);
+            Assert.Equal("Hello from the porch", _site.Sql("SELECT Content FROM Contents WHERE Name = 'TwitterGreeting'"));
+        }
+
+        [Fact]
+        public void UsersListsTheAccountsAndOnlyTheAdministratorDisablesOne()
+        {
+            _site.NewUser("doomed");
+            string id = _site.Sql("SELECT UserID FROM Users WHERE Username = 'doomed'");
+            Func<Reply> signIn = () => _site.NewBrowser().Submit("/login.aspx", "Button1", "txtUsername", "doomed", "txtPassword", "secret1");
+            Assert.Equal("/", SignIn("plain").Get("/admin/users.aspx?task=disable&id=" + id).Location);
+            var admin = SignIn("admin");
+            Assert.Contains("<tr><td>doomed</td><td>doomed@example.com</td><td>No</td><td>Yes</td><td><a href=\"users.aspx?task=disable&id=" + id + "\">Disable</a></td></tr>", admin.Get("/admin/users.aspx").Body);
+            Assert.Contains("<td>doomed@example.com</td><td>No</td><td>No</td><td><a href=\"users.aspx?task=enable&id=" + id + "\">Enable</a>", admin.Get("/admin/users.aspx?task=disable&id=" + id).Body);
+            Assert.Contains("Login Failed.", signIn().Body);
+            admin.Get("/admin/users.aspx?task=enable&id=" + id);
+            Assert.Equal("/watch_new.aspx", signIn().Location);
+        }
+
+        [Fact]
         public void LicensingShowsTheRefusalOfTheActivationServiceAndTheTrialLink()
         {
             var body = SignIn("admin").Get("/admin/licensing.aspx").Body;
@@ -118,7 +145,7 @@ namespace Tests
             Assert.Contains("/accept_invite.aspx?ident=" + ident + "</td>", body);
             Assert.Contains("<td><input type=\"checkbox\" id=\"chkAccess" + other + "\"/>", body);
             Assert.Contains("var ids = [" + friend + "," + other + "];", body);
-            Assert.Contains("<table id=\"tblAccess2\"><tr><th>Person</th><th>Link</th></tr><tr><td>admin@example.com</td><td><a href=\"/monitor/timeline/?accessID=" + toAdmin + "\">", body);
+            Assert.Contains("<table id=\"tblAccess2\"><tr><th>Person</th><th>Link</th></tr><tr><td>plain@example.com</td><td><a href=\"/monitor/timeline/?accessID=" + toAdmin + "\">", body);
 
             plain.Get("/admin/access.aspx?task=removeaccess&AccessID=" + friend);
             body = admin.Get("/admin/access.aspx?task=removeaccess&AccessID=" + friend).Body;

@@ -48,10 +48,11 @@ namespace Tests
             using (var sink = new SmtpSink())
             {
                 sink.UseFor(_site);
+                _site.SetContent("URL", _site.Url + "/");
                 Assert.Equal("OK", alice.Json("SavePermissions", new { permissions = "-1|bob@example.com|false|false|all" }));
                 var mail = sink.WaitFor(1);
                 Assert.Contains("To: bob@example.com", mail);
-                bob.Get("/accept_invite.aspx?ident=" + Regex.Match(mail, "accept_invite.aspx\\?ident=([0-9a-f-]+)").Groups[1].Value);
+                bob.Get(Regex.Match(mail, "<a href=\"" + Regex.Escape(_site.Url) + "(/accept_invite.aspx\\?ident=[0-9a-f-]+)\"").Groups[1].Value);
             }
             _site.Connect("alice", "secret1", 8090, "<objects />", "alice-pc");
             var config = Config(bob, "");

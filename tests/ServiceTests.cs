@@ -92,7 +92,7 @@ namespace Tests
                 sink.UseFor(_site);
                 Assert.Equal("OK", Call("SendAlert", "username", "mailer", "password", "secret1", "emailAddress", "to@example.com", "alertSubject", "Motion", "alertBody", "moved"));
                 Assert.Contains("Subject: Motion", sink.WaitFor(1));
-                Assert.Equal("OK", Call("SendFrameGrab", "username", "mailer", "password", "secret1", "emailAddress", "to@example.com", "subject", "Grab", "body", "b", "imageData", new byte[] { 1, 2, 3 }));
+                Assert.Equal("OK", Call("SendFrameGrab", "username", "mailer", "password", "secret1", "emailAddress", "to@example.com", "subject", "Grab", "body", "b", "imageData", new byte[900 * 1024]));
                 Assert.Contains("filename=image.jpg", sink.WaitFor(2));
                 Assert.Equal("2", _site.Sql("SELECT AlertsSent FROM Users WHERE Username = 'mailer'"));
 

@@ -108,13 +108,14 @@ namespace Tests
             return b;
         }
 
-        /// <summary>Connects and syncs a server for the account as iSpy does; its LAN address is 192.168.0.5:8080.</summary>
+        /// <summary>Connects and, given an object list, syncs a server for the account as iSpy does; its LAN address is 192.168.0.5:8080.</summary>
         public void Connect(string username, string password, int port, string objectList, string computerName = "cam-pc", string ipAddress = "")
         {
             Assert.Equal("OK", Soap("iSpySecure.asmx", "Connect2", "username", username, "password", password, "port", port, "identifier", "", "tryLoopBack", false,
                 "version", "6", "computerName", computerName, "bIPv4", true, "ipAddress", ipAddress, "affiliateID", 0).Value);
-            Assert.Equal("OK", Soap("iSpySecure.asmx", "Sync", "username", username, "password", password, "port", port, "internalIPAddress", "192.168.0.5",
-                "internalPort", 8080, "objectList", objectList, "bIPv4", true, "ipAddress", ipAddress).Value);
+            if (objectList != null)
+                Assert.Equal("OK", Soap("iSpySecure.asmx", "Sync", "username", username, "password", password, "port", port, "internalIPAddress", "192.168.0.5",
+                    "internalPort", 8080, "objectList", objectList, "bIPv4", true, "ipAddress", ipAddress).Value);
         }
 
         public static string Run(string file, string args)
@@ -175,7 +176,12 @@ namespace Tests
         /// <summary>Loads the page, sets the named fields (by control ID) and presses the button.</summary>
         public Reply Submit(string path, string button, params string[] idValues)
         {
-            string html = Get(path).Body;
+            return SubmitPage(Get(path).Body, path, button, idValues);
+        }
+
+        /// <summary>Presses the button of a page as another visitor was given it.</summary>
+        public Reply SubmitPage(string html, string path, string button, params string[] idValues)
+        {
             var fields = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(html, "<input[^>]*type=\"hidden\"[^>]*>"))
                 fields[Attr(m.Value, "name")] = HttpUtility.HtmlDecode(Attr(m.Value, "value") ?? "");

@@ -169,6 +169,25 @@ namespace Tests
         }
 
         [Fact]
+        public void SharedAccountOpensFromTheMobileOverviewWithOnlyTheMaskedObjectsAndKeepsTheAccessId()
+        {
+            var olga = _site.NewUser("olga");
+            var gus = _site.NewUser("gus");
+            string id = Share(olga, "gus@example.com", "outside", gus);
+            _site.Connect("olga", "secret1", 8112, null);
+            Assert.Equal(200, gus.Get("/mobile/access.aspx?AccessID=" + id).Status);
+            _site.Connect("olga", "secret1", 8112, "2,1,True,Porch Cam,0,0,outside,0,False,-1\n2,2,True,Nursery,0,0,inside,0,False,-1\n1,3,True,Porch mic,0,0,outside");
+
+            Assert.Contains("<a href=\"access.aspx?AccessID=" + id + "\" data-ajax=\"false\">olga</a>", gus.Get("/mobile/overview.aspx").Body);
+            var body = gus.Get("/mobile/access.aspx?AccessID=" + id).Body;
+            Assert.Contains("<a href=\"detail.aspx?port=8112&id=1&otid=2&AccessID=" + id + "\" data-ajax=\"false\">", body);
+            Assert.Contains("<h3>Porch Cam</h3>", body);
+            Assert.DoesNotContain("Nursery", body);
+            Assert.Contains("<a href=\"livegrabs.aspx?AccessID=" + id + "\"", body);
+            Assert.Contains("<a href=\"watchlive.aspx?port=8112&id=1&otid=2&back=livegrabs&AccessID=" + id + "\">", gus.Get("/mobile/livegrabs.aspx?AccessID=" + id).Body);
+        }
+
+        [Fact]
         public void PairedMicrophoneIsFoldedIntoItsCamera()
         {
             var b = Owner("pairer", 8109, "2,4,True,Porch,0,0,,0,False,2\n1,2,True,Porch mic,0,0,\n1,3,False,Spare mic,0,0,");

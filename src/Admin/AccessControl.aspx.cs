@@ -60,7 +60,7 @@ namespace iSpyCentral.admin
 
             foreach (Access a in db.Accesses.Where(p => p.UserID == SessionObject.UserId).OrderBy(p => p.ID).ToList())
             {
-                AccessList2 += "<tr><td>" + a.EmailAddress + "</td><td><a href=\"/monitor/timeline/?accessID=" + a.ID + "\">View</a></td></tr>";               
+                AccessList2 += "<tr><td>" + a.User.EmailAddress + "</td><td><a href=\"/monitor/timeline/?accessID=" + a.ID + "\">View</a></td></tr>";               
             }
 
             if (AccessList2 != "")

@@ -41,5 +41,19 @@ namespace iSpyCentral.admin
             }
             db.Dispose();
         }
+
+        protected void btnSave_Click(object sender, EventArgs e)
+        {
+            var db = new dbEntities(Shared.ConnStr);
+            var id = Convert.ToInt32(Request.Form["ddlIdent"]);
+            Content c = db.Contents.SingleOrDefault(p => p.ID == id && p.Name != "License");
+            if (c != null)
+            {
+                c.Content1 = Request.Form["txtValue"];
+                db.SaveChanges();
+                InitVal = c.Content1;
+            }
+            db.Dispose();
+        }
     }
 }

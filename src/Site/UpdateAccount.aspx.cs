@@ -124,6 +124,8 @@ namespace iSpyCentral
                         Message = "Your details have been updated";
                         MessageColor = "#00B22D";
                         Password = "NOTCHANGED";
+                        SessionObject.Username = username;
+                        SessionObject.EmailAddress = emailAddress;
                         break;
                 }
             }

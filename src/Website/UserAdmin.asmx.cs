@@ -357,12 +357,13 @@ namespace iSpyCentral.Webservices
 
         private void SendAccessInvite(Access ia)
         {
+            var url = Shared.Content("URL").TrimEnd('/');
             var em = "<p style=\"font-family:Verdana;font-size:11px\">";
             em += "Hello!<br/><br/>" + SessionObject.Username + " (" + SessionObject.EmailAddress +
-                  ") has invited you to share cameras at <a href=\"http://www.camerahub.example\">http://www.camerahub.example</a>. iSpy is open-source software that uses your cameras and microphones to detect and record movement and sound.<br/><br/>";
+                  ") has invited you to share cameras at <a href=\"" + url + "\">" + url + "</a>. iSpy is open-source software that uses your cameras and microphones to detect and record movement and sound.<br/><br/>";
             em += "Please click the link below to accept this invitation and gain access to " +
                   SessionObject.Username + "'s cameras and microphones.<br/><br/>";
-            em += "<a href=\"http://www.camerahub.example/accept_invite.aspx?ident=" + ia.Ident + "\">http://www.camerahub.example/accept_invite.aspx?ident=" + ia.Ident + "</a><br/><br/>Kind regards<br/>";
+            em += "<a href=\"" + url + "/accept_invite.aspx?ident=" + ia.Ident + "\">" + url + "/accept_invite.aspx?ident=" + ia.Ident + "</a><br/><br/>Kind regards<br/>";
             em += "</p>";
             var email = ia.EmailAddress;
             var emfrom = SessionObject.EmailAddress;

@@ -32,7 +32,7 @@ namespace iSpyCentralDA
                 var ol = db.ObjectLists.FirstOrDefault(p => p.UserID == u.UserID && p.Port == port);
                 if (ol == null)
                 {
-                    ol = new ObjectList { UserID = u.UserID, Port = port };
+                    ol = new ObjectList { UserID = u.UserID, Port = port, ObjectList1 = "OK" };
                     db.ObjectLists.AddObject(ol);
                 }
                 Guid auth;

@@ -1,9 +1,9 @@
 CREATE TABLE Users (
     UserID INTEGER PRIMARY KEY AUTOINCREMENT,
     UserIdent TEXT NOT NULL,
-    Username TEXT NOT NULL,
+    Username TEXT NOT NULL COLLATE NOCASE,
     Password TEXT NOT NULL,
-    EmailAddress TEXT NOT NULL,
+    EmailAddress TEXT NOT NULL COLLATE NOCASE,
     MobileNumber TEXT,
     TimeZone REAL NOT NULL DEFAULT 0,
     EnableReset INTEGER NOT NULL DEFAULT 1,

@@ -133,6 +133,7 @@ namespace iSpyCentral.mobile
                                     string url = "watchlive.aspx?port=" + iol.Port + "&id=" + oid + "&otid=2&back=livegrabs",
                                            img = "" + ServerAddress + "livefeed?oid=" + oid + "&size=" + size + "&auth=" +
                                                  iol.AuthenticationCode + "&r=" + r.Next();
+                                    if (AccessID > 0) url += "&AccessID=" + AccessID;
                                     f += "<h4>" + sObjName + "</h4>";
                                     f += "<a href=\"" + url + "\">";
                                     f += "<img src=\"" + img + "\" style=\"" + wh + "\"/>";

@@ -50,6 +50,8 @@ namespace iSpyCentral.mobile
         public string List = "";
         public string ServerAddress = "";
         public string AccessList = "";
+        public int AccessID;
+        private readonly List<string> _accessMask = new List<string>();
 
 
         protected void Page_Load(object sender, EventArgs e)
@@ -73,6 +75,17 @@ namespace iSpyCentral.mobile
             pnlAccess.Visible = AccessList != "";
 
             var u1 = u;
+            if (Request.QueryString["AccessID"] != null)
+            {
+                AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
+                var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
+                if (a != null)
+                {
+                    u1 = a.User;
+                    if (!String.IsNullOrEmpty(a.AccessMask))
+                        _accessMask.AddRange(a.AccessMask.ToLower().Split(',').Select(g => g.Trim()).Where(g => g != ""));
+                }
+            }
             var connectedEntries = Shared.ObjectLists.Where(p => p.UserID == u1.UserID && p.IsConnected && p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.LastConnected).ToList();
           
             var q = "";
@@ -150,6 +163,8 @@ namespace iSpyCentral.mobile
                         }
                         if (groups.IndexOf("EXCLUDE", StringComparison.OrdinalIgnoreCase) != -1)
                             continue;
+                        if (_accessMask.Count > 0 && !groups.Replace("&comma;", ",").ToLower().Split(',').Any(g => _accessMask.Contains(g.Trim())))
+                            continue;
                         int objectType = Convert.ToInt32(config[0]);
                         if (objectType == 2 && config.Length < 10)
                         {
@@ -184,6 +199,7 @@ namespace iSpyCentral.mobile
                     case 1:
                         {
                             string link = "detail.aspx?port=" + iol.Port + "&id=" + cfg.ObjectId + "&otid=1";
+                            if (AccessID > 0) link += "&AccessID=" + AccessID;
                             string mName = cfg.Name;
                             string thumb = "micoff.jpg";
                             if (cfg.Active)
@@ -202,6 +218,7 @@ namespace iSpyCentral.mobile
                     case 2:
                         {
                             string link = "detail.aspx?port=" + iol.Port + "&id=" + cfg.ObjectId + "&otid=2";
+                            if (AccessID > 0) link += "&AccessID=" + AccessID;
                             string sName = cfg.Name;
                             string thumb = "camoffline.jpg";
                             if (cfg.Active)
