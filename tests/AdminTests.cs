@@ -78,11 +78,20 @@ namespace Tests
             string id = _site.Sql("SELECT UserID FROM Users WHERE Username = 'doomed'");
             Func<Reply> signIn = () => _site.NewBrowser().Submit("/login.aspx", "Button1", "txtUsername", "doomed", "txtPassword", "secret1");
             Assert.Equal("/", SignIn("plain").Get("/admin/users.aspx?task=disable&id=" + id).Location);
+            _site.NewUser("tom");
+            _site.Sql("UPDATE Users SET Username = 'Tom & <b>Jerry</b>' WHERE Username = 'tom'");
             var admin = SignIn("admin");
-            Assert.Contains("<tr><td>doomed</td><td>doomed@example.com</td><td>No</td><td>Yes</td><td><a href=\"users.aspx?task=disable&id=" + id + "\">Disable</a></td></tr>", admin.Get("/admin/users.aspx").Body);
-            Assert.Contains("<td>doomed@example.com</td><td>No</td><td>No</td><td><a href=\"users.aspx?task=enable&id=" + id + "\">Enable</a>", admin.Get("/admin/users.aspx?task=disable&id=" + id).Body);
+            string page = admin.Get("/admin/users.aspx").Body;
+            Func<Browser, string, Reply> press = (b, task) => b.SubmitPage(page, "/admin/users.aspx", "go", "__EVENTTARGET", "__Page", "__EVENTARGUMENT", task + ":" + id);
+            Assert.Contains("<tr><td>doomed</td><td>doomed@example.com</td><td>No</td><td>Yes</td><td><a href=\"javascript:__doPostBack('__Page','disable:" + id + "')\">Disable</a></td></tr>", page);
+            Assert.Contains("<tr><td>Tom &amp; &lt;b&gt;Jerry&lt;/b&gt;</td>", page);
+            admin.Get("/admin/users.aspx?task=disable&id=" + id);
+            admin.Post("/admin/users.aspx", "application/x-www-form-urlencoded", "__EVENTTARGET=__Page&__EVENTARGUMENT=disable%3A" + id);
+            press(SignIn("admin"), "disable");
+            Assert.Equal("/watch_new.aspx", signIn().Location);
+            Assert.Contains("<td>doomed@example.com</td><td>No</td><td>No</td><td><a href=\"javascript:__doPostBack('__Page','enable:" + id + "')\">Enable</a>", press(admin, "disable").Body);
             Assert.Contains("Login Failed.", signIn().Body);
-            admin.Get("/admin/users.aspx?task=enable&id=" + id);
+            press(admin, "enable");
             Assert.Equal("/watch_new.aspx", signIn().Location);
         }
 
@@ -107,6 +116,11 @@ namespace Tests
             Assert.Matches("<tr title=\"inaccessible - insufficient licenses\" class=\"blocked\"><td>127.0.0.1</td><td>8102</td><td>[^<]+</td><td>cam-b</td><td>plain</td></tr>" +
                 "<tr title=\"inaccessible - insufficient licenses\" class=\"blocked\"><td>127.0.0.1</td><td>8101</td><td>[^<]+</td><td>cam-a</td><td>admin</td></tr>\\s*</table>", body);
             Assert.DoesNotContain("cam-old", body);
+
+            _site.NewUser("tom");
+            _site.Sql("UPDATE Users SET Username = 'Tom & <b>Jerry</b>' WHERE Username = 'tom'");
+            _site.Connect("Tom & <b>Jerry</b>", "secret1", 8104, "", "cam-t");
+            Assert.Contains("<td>cam-t</td><td>Tom &amp; &lt;b&gt;Jerry&lt;/b&gt;</td>", SignIn("admin").Get("/admin/connections.aspx").Body);
         }
 
         [Fact]
@@ -117,12 +131,14 @@ namespace Tests
             Assert.Equal("OK", admin.Json("GenerateApiKey", new { appName = "viewer one" }));
             Assert.Equal("OK", admin.Json("GenerateApiKey", new { appName = "viewer two" }));
             Assert.Equal("OK", SignIn("plain").Json("GenerateApiKey", new { appName = "plain app" }));
+            Assert.Equal("OK", admin.Json("GenerateApiKey", new { appName = "Tom & <b>Jerry</b>" }));
             _site.Sql("UPDATE APIAccess SET Active = 0 WHERE Name = 'viewer two'");
             string key = _site.Sql("SELECT lower(AccessKey) FROM APIAccess WHERE Name = 'viewer one'");
 
             var body = admin.Get("/admin/API.aspx").Body;
             Assert.Contains("<tr><td>viewer one</td><td><span class=\"apiKey\"><a href=\"/monitor/user.aspx?APIKey=" + key + "#/page/api-access\">" + key + "</a></span></td><td>Active</td></tr>", body);
             Assert.Matches("<td>viewer two</td><td>.*?</td><td><b>Disabled</b></td>", body);
+            Assert.Contains("<tr><td>Tom &amp; &lt;b&gt;Jerry&lt;/b&gt;</td>", body);
             Assert.DoesNotContain("plain app", body);
         }
 
@@ -152,6 +168,10 @@ namespace Tests
             Assert.DoesNotContain("friend@example.com", body);
             Assert.Contains("var ids = [" + other + "];", body);
             Assert.Equal("0\n1", _site.Sql("SELECT COUNT(*) FROM Accesses WHERE ID = " + friend + "; SELECT COUNT(*) FROM Accesses WHERE ID = " + toAdmin));
+
+            Assert.Equal("OK", admin.Json("SavePermissions", new { permissions = "-1|Tom&Jerry@example.com|false|false|Tom & \"Jerry\" <b>" }));
+            Assert.Contains("<tr><td>Tom&amp;Jerry@example.com</td>", body = admin.Get("/admin/access.aspx").Body);
+            Assert.Contains(" value=\"Tom &amp; &quot;Jerry&quot; &lt;b&gt;\" ", body);
         }
     }
 

@@ -22,7 +22,7 @@ namespace iSpyCentral.admin
             var keys = DAL.ApiAccesses.Where(p => p.UserID == SessionObject.UserId).ToList();
             foreach (APIAccess k in keys)
             {
-                HTML += String.Format("<tr><td>{0}</td><td><span class=\"apiKey\"><a href=\"/monitor/user.aspx?APIKey={1}#/page/api-access\">{1}</a></span></td><td>{2}</td></tr>",k.Name, k.AccessKey, k.Active ? "Active" : "<b>Disabled</b>");
+                HTML += String.Format("<tr><td>{0}</td><td><span class=\"apiKey\"><a href=\"/monitor/user.aspx?APIKey={1}#/page/api-access\">{1}</a></span></td><td>{2}</td></tr>",HttpUtility.HtmlEncode(k.Name), k.AccessKey, k.Active ? "Active" : "<b>Disabled</b>");
             }
             phKeys.Visible = (HTML!="");
             SiteURL = Shared.Content("URL");

@@ -39,13 +39,13 @@ namespace iSpyCentral.admin
             }
             foreach (Access a in db.Accesses.Where(p => p.FromUserID == SessionObject.UserId).OrderBy(p => p.ID).ToList())
             {
-                AccessList += "<tr><td>" + a.EmailAddress + "</td><td><input type=\"checkbox\" id=\"chkAccess" + a.ID+"\"";
+                AccessList += "<tr><td>" + HttpUtility.HtmlEncode(a.EmailAddress) + "</td><td><input type=\"checkbox\" id=\"chkAccess" + a.ID+"\"";
                 if (a.ReadOnly)
                 {
                     AccessList += " checked=\"checked\"";
                 }
                 AccessList += "/></td>";
-                AccessList += "<td><input type=\"text\" id=\"txtAccessMask"+a.ID+"\" value=\""+a.AccessMask+"\" maxlength=\"100\"/></td>";
+                AccessList += "<td><input type=\"text\" id=\"txtAccessMask"+a.ID+"\" value=\""+HttpUtility.HtmlEncode(a.AccessMask)+"\" maxlength=\"100\"/></td>";
                 AccessList += "<td><a href=\"javascript:SendLink(" + a.ID + ")\">Resend</a> | ";
                 AccessList += "<a href=\"javascript:DenyAccess(" + a.ID + ")\">Delete</a></td></tr>";
                 AccessList += "<tr><td colspan=\"5\">Accept URL: <a href=\"config.aspx?ident=URL\">" + Shared.Content("URL") + "</a>/accept_invite.aspx?ident=" + a.Ident + "</td></tr>";
@@ -60,7 +60,7 @@ namespace iSpyCentral.admin
 
             foreach (Access a in db.Accesses.Where(p => p.UserID == SessionObject.UserId).OrderBy(p => p.ID).ToList())
             {
-                AccessList2 += "<tr><td>" + a.User.EmailAddress + "</td><td><a href=\"/monitor/timeline/?accessID=" + a.ID + "\">View</a></td></tr>";               
+                AccessList2 += "<tr><td>" + HttpUtility.HtmlEncode(a.User.EmailAddress) + "</td><td><a href=\"/monitor/timeline/?accessID=" + a.ID + "\">View</a></td></tr>";               
             }
 
             if (AccessList2 != "")

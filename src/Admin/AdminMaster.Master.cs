@@ -28,6 +28,7 @@ namespace iSpyCentral.admin
             {
                 Response.Redirect("../newuser.aspx" + Shared.ReturnTo(HttpContext.Current), true);
             }
+            db.Dispose();
             if (SessionObject.UserId == -1)
             {
                 Response.Redirect("../login.aspx" + Shared.ReturnTo(HttpContext.Current), true);

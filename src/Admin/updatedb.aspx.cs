@@ -98,7 +98,7 @@ namespace iSpyCentral.admin
 
         private void AddField(SqlCeConnection objCon, string tableName, string columnName, string columnType, string defaultValue)
         {
-            var objCmdSelect = new SqlCeCommand("ALTER TABLE " + tableName + " ADD COLUMN " + columnName + " " + columnType + " NOT NULL DEFAULT " + defaultValue, objCon);
+            var objCmdSelect = new SqlCeCommand("ALTER TABLE " + tableName + " ADD " + columnName + " " + columnType + " NOT NULL DEFAULT " + defaultValue, objCon);
             objCmdSelect.ExecuteNonQuery();
             Results += " [" + tableName + "/" + columnName + "]<br/>";
         }
