@@ -40,6 +40,7 @@ namespace Tests
             Assert.Equal("/settings.aspx", NewUser(b, "/newuser.aspx?RT=%2fsettings.aspx", "nu1", "nu1@example.com", "secret1", "(0)7700 900002", "44").Location);
             Assert.Equal("nu1|447700900002|0", _site.Sql("SELECT Username, MobileNumber, IsAdmin FROM Users WHERE Username = 'nu1'"));
             Assert.Equal("/watch_new.aspx", NewUser(_site.NewBrowser(), "/newuser.aspx", "nu2", "nu2@example.com", "secret1", "", "-1").Location);
+            Assert.Equal("/watch_new.aspx", NewUser(_site.NewBrowser(), "/newuser.aspx?RT=http%3a%2f%2fexample.com%2f", "nu3", "nu3@example.com", "secret1", "", "-1").Location);
         }
 
         [Fact]
@@ -50,15 +51,15 @@ namespace Tests
             Assert.Contains("Login Failed.", b.Submit("/login.aspx", "Button1", "txtUsername", "remy", "txtPassword", "wrong").Body);
             Assert.Equal("/settings.aspx", b.Submit("/login.aspx?RT=%2fsettings.aspx", "Button1", "txtUsername", "remy", "txtPassword", "secret1", "chkRemember", "on").Location);
             var pwd = b.Cookies.GetCookies(new Uri("https://127.0.0.1/"))["pwd"];
-            Assert.Equal("secret1", pwd.Value);
-            Assert.True(pwd.Secure);
+            Assert.NotEqual("secret1", pwd.Value);
+            Assert.True(pwd.Secure && pwd.HttpOnly);
             string home = b.Get("/").Body;
             Assert.Contains("Sign Out", home);
             Assert.DoesNotContain("admin/config.aspx", home);
 
             var returning = _site.NewBrowser();
             returning.Cookies.Add(new Uri(_site.Url), new Cookie("un", "remy"));
-            returning.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", "secret1"));
+            returning.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", pwd.Value));
             Assert.Contains("Welcome back <b>remy</b>", returning.Get("/settings.aspx?aid=7").Body);
             Assert.Equal("7", returning.Cookies.GetCookies(new Uri(_site.Url))["aid"].Value);
             Assert.Equal("/", returning.Get("/default.aspx?logout=1").Location);
@@ -69,8 +70,10 @@ namespace Tests
             var fromLogin = _site.NewBrowser();
             fromLogin.Cookies.Add(new Uri(_site.Url), new Cookie("un", "remy"));
             fromLogin.Get("/test.aspx");
-            fromLogin.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", "secret1"));
+            fromLogin.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", pwd.Value));
             Assert.Equal("/settings.aspx", fromLogin.Get("/login.aspx?RT=%2fsettings.aspx").Location);
+            Assert.Equal("/watch_new.aspx", fromLogin.Get("/login.aspx?RT=http%3a%2f%2fexample.com%2f").Location);
+            Assert.Equal("/watch_new.aspx", _site.NewBrowser().Submit("/login.aspx?RT=http%3a%2f%2fexample.com%2f", "Button1", "txtUsername", "remy", "txtPassword", "secret1").Location);
 
             var wrong = _site.NewBrowser();
             wrong.Cookies.Add(new Uri(_site.Url), new Cookie("un", "remy"));
@@ -161,12 +164,19 @@ namespace Tests
             Assert.Equal("/watch_new.aspx?msg=alert_counter_reset", owner.Get("/" + Regex.Match(page, "href=\"([^\"]*task=rac)\"").Groups[1].Value).Location);
             Assert.Equal("0", _site.Sql("SELECT AlertsSent FROM Users WHERE Username = 'owner'"));
             Assert.DoesNotContain("rate limit", owner.Get("/settings.aspx").Body);
+            _site.Sql("UPDATE ObjectLists SET ComputerName = 'Tom & \"Jerry\" <b>', OverrideURL = 'http://cams.example/?a=\"b\"' WHERE ComputerName = 'owner-pc'");
+            page = owner.Get("/settings.aspx").Body;
+            Assert.Contains(">Tom &amp; &quot;Jerry&quot; &lt;b&gt;</a>", page);
+            Assert.Contains("<b>Tom &amp; &quot;Jerry&quot; &lt;b&gt; on WAN Port 8080</b>", page);
+            Assert.Contains("value=\"http://cams.example/?a=&quot;b&quot;\"", page);
 
             Assert.Equal("OK", owner.Json("SavePermissions", new { permissions = "-1|viewer@example.com|false|false|all" }));
             viewer.Get("/accept_invite.aspx?ident=" + _site.Sql("SELECT Ident FROM Accesses WHERE EmailAddress = 'viewer@example.com'"));
             string id = _site.Sql("SELECT a.ID FROM Accesses a JOIN Users u ON u.UserID = a.UserID WHERE u.Username = 'viewer'");
             Assert.Contains("<a href=\"watch_new.aspx?AccessID=" + id + "\" class=\"jq\">owner</a>", viewer.Get("/settings.aspx").Body);
             Assert.Contains("<a href=\"/account.aspx\"><span>Account</span></a>", viewer.Get("/mediaviewer.aspx").Body);
+            _site.Sql("UPDATE Users SET Username = 'Tom & \"Jerry\" <b>' WHERE Username = 'owner'");
+            Assert.Contains("class=\"jq\">Tom &amp; &quot;Jerry&quot; &lt;b&gt;</a>", viewer.Get("/settings.aspx").Body);
         }
 
         [Fact]

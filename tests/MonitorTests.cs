@@ -31,6 +31,7 @@ namespace Tests
             Assert.Equal("OK", b.Json("Login2", new { username = "gate", password = "secret1" }));
             Assert.Equal("/admin/licensing.aspx", b.Get("/monitor/default.aspx?task=lock").Location);
             Assert.Equal("/monitor", b.Get("/monitor/login.aspx").Location);
+            Assert.Equal("/monitor", b.Get("/monitor/login.aspx?RT=http%3a%2f%2fexample.com%2f").Location);
             Assert.Contains("<dd id=\"email\">gate@example.com</dd>", b.Get("/monitor/app/pages/account.aspx").Body);
             b.Cookies.Add(new Cookie("un", "gate", "/", "127.0.0.1"));
             Assert.Contains("value=\"gate\"", b.Get("/monitor/app/pages/login.aspx").Body);

@@ -99,12 +99,14 @@ namespace Tests
             var b = _site.NewBrowser();
             Assert.Contains("Login Failed.", b.Submit("/mobile/default.aspx", "Button1", "txtUsername", "walker", "txtPassword", "wrong").Body);
             Assert.Equal("/mobile/overview.aspx", b.Submit("/mobile/default.aspx", "Button1", "txtUsername", "walker", "txtPassword", "secret1", "slider2", "on").Location);
-            Assert.Equal("secret1", b.Cookies.GetCookies(new Uri(_site.Url.Replace("http:", "https:")))["pwd"].Value);
+            var pwd = b.Cookies.GetCookies(new Uri(_site.Url.Replace("http:", "https:")))["pwd"];
+            Assert.True(pwd.Value != "secret1" && pwd.HttpOnly);
 
             var back = _site.NewBrowser();
             back.Cookies.Add(new Uri(_site.Url), new Cookie("un", "walker"));
-            back.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", "secret1"));
+            back.Cookies.Add(new Uri(_site.Url), new Cookie("pwd", pwd.Value));
             Assert.Equal("/mobile/watchall.aspx", back.Get("/mobile/default.aspx?RT=%2fmobile%2fwatchall.aspx").Location);
+            Assert.Equal("/mobile/overview.aspx", back.Get("/mobile/default.aspx?RT=http%3a%2f%2fexample.com%2f").Location);
             Assert.Equal("/mobile/default.aspx", back.Get("/mobile/default.aspx?logout=1").Location);
             Assert.Contains("value=\"walker\"", back.Get("/mobile/default.aspx").Body);
             Assert.StartsWith("/mobile/default.aspx?RT=", back.Get("/mobile/overview.aspx").Location);

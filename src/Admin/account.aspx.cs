@@ -62,13 +62,15 @@ namespace iSpyCentral
                             dc.Dispose();
                             var twitterCtx = new TwitterContext(auth);
                             twitterCtx.NewDirectMessage(data["twitter_userid"], Shared.Content("TwitterGreeting"));
+                            Response.Redirect(
+                                           "/watch_new.aspx?msg=twitter_completed", true);
                         }
                         break;
                 }
             }
 
-            Response.Redirect(
-                           "/watch_new.aspx?msg=twitter_completed", true);
+            dc.Dispose();
+            Response.Redirect("/watch_new.aspx", true);
         }
 
         private static void AddOrEdit(ref NameValueCollection nv, string name, string value)

@@ -87,7 +87,7 @@ namespace iSpyCentral
                         Response.Redirect("admin/");
                         return;
                     }
-                    Response.Redirect(SessionObject.RedirectOnCreate != "" ? SessionObject.RedirectOnCreate : "watch_new.aspx", true);
+                    Response.Redirect(Shared.LocalUrl(SessionObject.RedirectOnCreate, "watch_new.aspx"), true);
                     break;
                 case AccountResult.EmailExists:
                     Message = "Email address already exists";

@@ -44,7 +44,7 @@ namespace iSpyCentral
             var u = Shared.UserGet(SessionObject.UserId);
 
             SmsCredits = u.SMSCredits.ToString(CultureInfo.InvariantCulture);
-            AccountSummary = "<p>Welcome back <b>" + u.Username + "</b></p>";
+            AccountSummary = "<p>Welcome back <b>" + HttpUtility.HtmlEncode(u.Username) + "</b></p>";
 
             if (u.AlertsSent >= DAL.Limit)
             {
@@ -82,12 +82,12 @@ namespace iSpyCentral
                     if (_isMobile == false)
                     {
                         ConnectedServers += "<a href=\"watch_new.aspx?AccessID=" + Dr["ID"] + "\" class=\"jq\">" +
-                                            Dr["Username"] + "</a>, ";
+                                            HttpUtility.HtmlEncode(Dr["Username"]) + "</a>, ";
                     }
                     else
                     {
                         ConnectedServers += "<a href=\"mobile/access.aspx?AccessID=" + Dr["ID"] + "\" class=\"jq\">" +
-                                            Dr["Username"] + "</a>, ";
+                                            HttpUtility.HtmlEncode(Dr["Username"]) + "</a>, ";
                     }
                 }
             }
@@ -108,10 +108,10 @@ namespace iSpyCentral
             foreach (var i in Shared.ObjectLists.Where(p => !(p.UserID != u.UserID || (!p.IsConnected) || p.LastConnected <= dt)).OrderByDescending(p => p.LastConnected).ToList())
             {
                 if (_isMobile == false)
-                    ConnectedServers += "<a href=\"watch_new.aspx\" class=\"jq\">" + i.ComputerName + "</a> ";
+                    ConnectedServers += "<a href=\"watch_new.aspx\" class=\"jq\">" + HttpUtility.HtmlEncode(i.ComputerName) + "</a> ";
                 else
                 {
-                    ConnectedServers += "<a href=\"mobile/overview.aspx\" class=\"jq\">" + i.ComputerName + "</a> ";
+                    ConnectedServers += "<a href=\"mobile/overview.aspx\" class=\"jq\">" + HttpUtility.HtmlEncode(i.ComputerName) + "</a> ";
                 }
 
                 var or = "";
@@ -120,7 +120,7 @@ namespace iSpyCentral
                     or = i.OverrideURL;
                 }
 
-                URLOverrides += "<tr><td><b>" + i.ComputerName + " on WAN Port " + i.Port + "</b></td><td><b>:</b> <input type=\"text\" id=\"txtOverride_" + i.Port + "\" value=\"" + or + "\"/></td></tr>";
+                URLOverrides += "<tr><td><b>" + HttpUtility.HtmlEncode(i.ComputerName) + " on WAN Port " + i.Port + "</b></td><td><b>:</b> <input type=\"text\" id=\"txtOverride_" + i.Port + "\" value=\"" + HttpUtility.HtmlEncode(or) + "\"/></td></tr>";
                 ConnectedPorts += i.Port + ",";
             }
 

@@ -128,7 +128,7 @@ namespace iSpyCentral
             if (Request.Cookies["un"] != null && Request.Cookies["pwd"] != null)
             {
                 string un = Request.Cookies["un"].Value;
-                string pwd = Request.Cookies["pwd"].Value;
+                string pwd = EncDec.DecryptData(Request.Cookies["pwd"].Value, Shared.Content("EncryptKey"));
                 BusinessLogic.Login(un, pwd, Shared.RemoteIP);
             }
             EnsureTimer();

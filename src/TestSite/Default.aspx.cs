@@ -30,8 +30,14 @@ namespace iSpyCentral
                 Response.Redirect("/");
             }
             var c = new dbEntities(Shared.ConnStr);
-            pnlNewSystem.Visible = !c.Users.Any();
-            c.Dispose();
+            try
+            {
+                pnlNewSystem.Visible = !c.Users.Any();
+            }
+            finally
+            {
+                c.Dispose();
+            }
         }
     }
 }

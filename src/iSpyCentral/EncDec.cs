@@ -6,7 +6,7 @@ using System.Text;
 namespace iSpyCentral
 {
     /// <summary>
-    /// Symmetric encryption of short texts (reset links, sign-up tokens) with a key such as the EncryptKey setting.
+    /// Symmetric encryption of short texts (reset links, sign-up tokens, remembered sign-ins) with a key such as the EncryptKey setting.
     /// </summary>
     public static class EncDec
     {

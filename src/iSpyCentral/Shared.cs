@@ -40,6 +40,14 @@ namespace iSpyCentral
             return "?RT=" + HttpUtility.UrlEncode(context.Request.RawUrl);
         }
 
+        /// <summary>
+        /// The return target when it is a path of this site, else the fallback.
+        /// </summary>
+        public static string LocalUrl(string url, string fallback)
+        {
+            return url != null && url.StartsWith("/") && !url.StartsWith("//") && !url.StartsWith("/\\") ? url : fallback;
+        }
+
         public static string RemoteIP
         {
             get { return HttpContext.Current.RemoteIP(); }

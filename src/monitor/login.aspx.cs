@@ -23,19 +23,19 @@ namespace selviRel.monitor
                 if (string.IsNullOrEmpty(RT))
                     RT = "/monitor";
 
-                Response.Redirect(RT);
+                Response.Redirect(Shared.LocalUrl(RT, "/monitor"));
             }
             if (Request.Cookies["un"] != null && Request.Cookies["pwd"] != null)
             {
                 string username = Request.Cookies["un"].Value;
-                string password = Request.Cookies["pwd"].Value;
+                string password = EncDec.DecryptData(Request.Cookies["pwd"].Value, Shared.Content("EncryptKey"));
                 if (BusinessLogic.Login(username, password, Extensions.RemoteIP(HttpContext.Current)))
                 {
                     string RT = SessionObject.RedirectOnCreate;
                     if (RT == "")
                         RT = Request.QueryString["RT"]; //back in
                     if(RT != null)
-                        Response.Redirect(RT);
+                        Response.Redirect(Shared.LocalUrl(RT, "/monitor"));
                 }
             }
             Response.Cache.SetExpires(DateTime.UtcNow.AddMinutes(-1));

@@ -17,11 +17,11 @@ namespace iSpyCentral
             if (Request.Cookies["un"] != null && Request.Cookies["pwd"] != null)
             {
                 string un = Request.Cookies["un"].Value;
-                string pwd = Request.Cookies["pwd"].Value;
+                string pwd = EncDec.DecryptData(Request.Cookies["pwd"].Value, Shared.Content("EncryptKey"));
                 bool bLogin = BusinessLogic.Login(un, pwd, Shared.RemoteIP);
                 if (bLogin && Request.QueryString["RT"] != null)
                 {
-                    Response.Redirect(Request.QueryString["RT"]);
+                    Response.Redirect(Shared.LocalUrl(Request.QueryString["RT"], "watch_new.aspx"));
                 }
             }
             Response.Cache.SetExpires(DateTime.UtcNow.AddMinutes(-1));
@@ -53,10 +53,10 @@ namespace iSpyCentral
                 Response.Cookies.Add(cookie);
                 if (chkRemember.Checked)
                 {
-                    cookie = new HttpCookie("pwd", txtPassword.Text) {Secure = true, Expires = DateTime.Now.AddDays(30)};
+                    cookie = new HttpCookie("pwd", EncDec.EncryptData(txtPassword.Text, Shared.Content("EncryptKey"))) {Secure = true, HttpOnly = true, Expires = DateTime.Now.AddDays(30)};
                     Response.Cookies.Add(cookie);
                 }
-                Response.Redirect(SessionObject.RedirectOnCreate != "" ? SessionObject.RedirectOnCreate : "watch_new.aspx", true);
+                Response.Redirect(Shared.LocalUrl(SessionObject.RedirectOnCreate, "watch_new.aspx"), true);
             }
             else
             {

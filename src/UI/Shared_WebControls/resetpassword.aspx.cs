@@ -16,19 +16,19 @@ namespace iSpyCentral
                 return;
             }
             string[] dp = EncDec.DecryptData(req, Shared.Content("EncryptKey")).Split('|');
-            if (dp.Length == 1)
+            long dt;
+            Guid uident;
+            if (dp.Length == 1 || !long.TryParse(dp[1], out dt) || !Guid.TryParse(dp[0], out uident))
             {
                 Message = "Reset failed - this is an old reset link. Please generate a new one.";
                 return;
             }
-            long dt = long.Parse(dp[1]);
             DateTime passDate = new DateTime(dt);
             if ((Shared.CurrentDate - passDate).TotalHours > 1 )
             {
                 Message = "This link has expired.";
                 return;
             }
-            Guid uident = new Guid(dp[0]);
             dbEntities db = new dbEntities(Shared.ConnStr);
             var u = db.Users.SingleOrDefault(p => p.UserIdent == uident);
             db.Dispose();

@@ -47,12 +47,12 @@ namespace iSpyCentral.mobile
             if (Request.Cookies["un"] != null && Request.Cookies["pwd"] != null)
             {
                 var un = Request.Cookies["un"].Value;
-                var pwd = Request.Cookies["pwd"].Value;
+                var pwd = EncDec.DecryptData(Request.Cookies["pwd"].Value, Shared.Content("EncryptKey"));
                 if (BusinessLogic.Login(un, pwd, Shared.RemoteIP))
                 {
                     if (Request.QueryString["RT"] != null)
                     {
-                        Response.Redirect(Request.QueryString["RT"]);
+                        Response.Redirect(Shared.LocalUrl(Request.QueryString["RT"], "overview.aspx"));
                     }
                 }
             }
@@ -71,8 +71,8 @@ namespace iSpyCentral.mobile
                 Response.Cookies.Add(un);
                 if (Request.Form["slider2"] == "on")
                 {
-                    var pwd = new HttpCookie("pwd", txtPassword.Value)
-                              {Secure = true, Expires = DateTime.Now.AddDays(30)};
+                    var pwd = new HttpCookie("pwd", EncDec.EncryptData(txtPassword.Value, Shared.Content("EncryptKey")))
+                              {Secure = true, HttpOnly = true, Expires = DateTime.Now.AddDays(30)};
                     Response.Cookies.Add(pwd);
                 }
                 Response.Redirect("overview.aspx", true);
