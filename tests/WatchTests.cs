@@ -42,6 +42,14 @@ namespace Tests
             body = _site.NewUser("lonely").Get("/watch_pop.aspx").Body;
             Assert.Contains("No iSpy server is connected", body);
             Assert.DoesNotContain("<h1>Watch</h1>", body);
+
+            const string tom = "Tom & \"Jerry\" <b>";
+            var named = _site.NewUser("popname");
+            _site.Connect("popname", "secret1", 8113, "2,1,True," + tom + ",0,0,x", tom);
+            body = named.Get("/watch_pop.aspx").Body;
+            Assert.Contains("<span class=\"folder\">Tom &amp; &quot;Jerry&quot; &lt;b&gt;</span><ul><li class=\"closed\"><span class=\"folder\">Tom &amp;", body);
+            Assert.DoesNotContain("<b>", body);
+            Assert.DoesNotContain("\"Jerry\"", body);
         }
 
         [Fact]
@@ -149,7 +157,7 @@ namespace Tests
         [Fact]
         public void AccessMaskShowsOnlyTheObjectsAndServersOfItsGroups()
         {
-            var owner = Owner("masker", 8107, "2,1,True,Porch,0,0,Yard&comma;Shed,0,False,-1\n2,2,True,Lawn,0,0,GARDEN,0,False,-1\n2,3,True,Secret,0,0,shed&comma;exclude,0,False,-1\n2,4,True,Attic,0,0,attic,0,False,-1");
+            var owner = Owner("masker", 8107, "2,1,True,Porch,0,0,Yard&comma;Shed,0,False,-1\n2,2,True,Lawn,0,0,GARDEN,0,False,-1\n2,3,True,Secret,0,0,shed&comma;exclude,0,False,-1\n2,4,True,Attic,0,0,attic,0,False,-1\n2,5,True,Gate,0,0,yard&comma; shed");
             _site.Connect("masker", "secret1", 8108, "2,1,True,Loft,0,0,attic,0,False,-1", "pc-two");
             var guest = _site.NewUser("maskee");
             string id = Share(owner, "maskee@example.com", " shed ,garden", guest);
@@ -168,6 +176,8 @@ namespace Tests
             Assert.Contains("Attic", own);
             Assert.Contains("section: \"pc-two\"", own);
             Assert.DoesNotContain("Secret", own);
+            _site.Sql("UPDATE ObjectLists SET ObjectList = NULL WHERE Port = 8108");
+            Assert.Contains("Gate", guest.Get("/watch_pop.aspx?AccessID=" + id).Body);
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace iSpyCentral
                                 if (!string.IsNullOrEmpty(cleanedgroup))
                                 {
                                     _accessMask.Add(cleanedgroup);
-                                    Groups += "\"" + cleanedgroup + "\",";
+                                    Groups += "\"" + HttpUtility.JavaScriptStringEncode(cleanedgroup) + "\",";
                                 }
                             }
                         }
@@ -143,7 +143,7 @@ namespace iSpyCentral
                         if (!CanConnectServer(serv))
                             continue;
                         sbServer.Append("{ section: \"");
-                        sbServer.Append(serv.ComputerName);
+                        sbServer.Append(HttpUtility.JavaScriptStringEncode(serv.ComputerName));
                         sbServer.Append("\", id: ");
                         sbServer.Append(serv.Port);
                         sbServer.Append(", rowItems: [");
@@ -154,7 +154,7 @@ namespace iSpyCentral
                         else
                             FileManagerTree.Append("  class=\"closed\"");
                         FileManagerTree.Append("><span class=\"folder\">");
-                        FileManagerTree.Append(serv.ComputerName);
+                        FileManagerTree.Append(HttpUtility.HtmlEncode(serv.ComputerName));
                         FileManagerTree.Append("</span>");
                         FileManagerTree.Append("<ul>");
                         // ReSharper disable PossibleNullReferenceException
@@ -200,9 +200,9 @@ namespace iSpyCentral
                     {
                         ServerList += "<a href=\"watch_pop.aspx?AccessID=" + a.ID + "\" ";
                         if (a.ID != AccessID)
-                            ServerList += "class=\"jq\">" + a.User.Username + "</a>";
+                            ServerList += "class=\"jq\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
                         else
-                            ServerList += "class=\"jq active\">" + a.User.Username + "</a>";
+                            ServerList += "class=\"jq active\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
                     }
                 }
 
@@ -240,6 +240,8 @@ namespace iSpyCentral
 
             bool canConnect = false;
             string objectList = iol.ObjectList1;
+            if (objectList == null)
+                return false;
             string[] src2 = objectList.Trim(new[] {'\n'}).Split(new[] {'\n'});
             foreach (string s in src2)
             {
@@ -275,7 +277,7 @@ namespace iSpyCentral
             {
                 compname = iol.ComputerName;
             }
-            compname = compname.Replace("'", "");
+            compname = HttpUtility.JavaScriptStringEncode(compname);
             Jsinit += "var name_" + iol.Port + "=\"" + compname + "\";";
             if (iol.ObjectList1 == null)
                 return "";
@@ -318,7 +320,7 @@ namespace iSpyCentral
                     configs.Add(new ItemConfig(objectType, objectId, active, name, groups, ptz, pairActive, micpairid, iol.Port));
 
                     Jsinit += "var name_" + iol.Port + "_" + objectType + "_" + objectId + "=\"" +
-                              name.Replace("'", "") + "\";";
+                              HttpUtility.JavaScriptStringEncode(name) + "\";";
                 }
             }
             foreach (
@@ -337,7 +339,7 @@ namespace iSpyCentral
                     JsWatchInit += "\"" + cfg.ObjectType + "_" + cfg.ObjectId + "_" + iol.Port + "\",";
                     string thumbURL = "";
                     FileManagerTree.Append("<li class=\"closed\"><span class=\"folder\">");
-                    FileManagerTree.Append(cfg.Name);
+                    FileManagerTree.Append(HttpUtility.HtmlEncode(cfg.Name));
                     FileManagerTree.Append("</span><ul>");
                     if (cfg.ObjectType == 1)
                     { // microphone
@@ -397,7 +399,7 @@ namespace iSpyCentral
                     FileManagerTree.Append("</ul></li>");
 
                     sb.Append("{name: \"");
-                    sb.Append(cfg.Name);
+                    sb.Append(HttpUtility.JavaScriptStringEncode(cfg.Name));
                     sb.Append("\",type: ");
                     sb.Append(cfg.ObjectType);
                     sb.Append(",id: ");
@@ -451,7 +453,7 @@ namespace iSpyCentral
             if (!String.IsNullOrWhiteSpace(groups))
             {
                 groups = groups.Replace("&comma;", ",");
-                canAccess = groups.ToLower().Trim().Split(new[] { ',' }).Where(s => s.Trim() != "").Any(s => _accessMask.Contains(s));
+                canAccess = groups.ToLower().Trim().Split(new[] { ',' }).Where(s => s.Trim() != "").Any(s => _accessMask.Contains(s.Trim()));
             }
             return canAccess;
         }

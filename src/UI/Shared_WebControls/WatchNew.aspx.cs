@@ -78,7 +78,7 @@ namespace iSpyCentral
                             if (!string.IsNullOrEmpty(sMask))
                             {
                                 _accessMask.Add(sMask);
-                                Groups += "\"" + sMask + "\",";
+                                Groups += "\"" + HttpUtility.JavaScriptStringEncode(sMask) + "\",";
                             }
                         }
                     }
@@ -129,14 +129,14 @@ namespace iSpyCentral
                     if(CanConnectServer(cl))
                     {
                         objSb.Append("{ section: \"");
-                        objSb.Append(cl.ComputerName);
+                        objSb.Append(HttpUtility.JavaScriptStringEncode(cl.ComputerName));
                         objSb.Append("\", id: ");
                         objSb.Append(cl.Port);
                         objSb.Append(", rowItems: [");
                         FileManagerTree.Append("<li");
                         FileManagerTree.Append(bFirst ? " class=\"open\"" : "  class=\"closed\"");
                         FileManagerTree.Append("><span class=\"folder\">");
-                        FileManagerTree.Append(cl.ComputerName);
+                        FileManagerTree.Append(HttpUtility.HtmlEncode(cl.ComputerName));
                         FileManagerTree.Append("</span>");
                         FileManagerTree.Append("<ul>");
                         objSb.Append(FormatConnect(cl, bLanip));
@@ -177,11 +177,11 @@ namespace iSpyCentral
                     ServerList += "<a href=\"watch_new.aspx?AccessID=" + a.ID + "\" ";
                     if (a.ID != aid)
                     {
-                        ServerList += "class=\"jq\">" + a.User.Username + "</a>";
+                        ServerList += "class=\"jq\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
                     }
                     else
                     {
-                        ServerList += "class=\"jq active\">" + a.User.Username + "</a>";
+                        ServerList += "class=\"jq active\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
                     }
                 }
             }
@@ -213,6 +213,10 @@ namespace iSpyCentral
             if (!_isAccess)
                 return true;
             bool bAccess = false;
+            if (iol.ObjectList1 == null)
+            {
+                return false;
+            }
             string[] objects = iol.ObjectList1.Trim('\n').Split('\n');
             foreach (string item in objects)
             {
@@ -249,7 +253,7 @@ namespace iSpyCentral
             {
                 sName = iol.ComputerName;
             }
-            sName = sName.Replace("'","");
+            sName = HttpUtility.JavaScriptStringEncode(sName);
             Jsinit += "var name_" + iol.Port + "=\"" + sName + "\";";
             if (iol.ObjectList1 == null)
             {
@@ -306,7 +310,7 @@ namespace iSpyCentral
                         }
 
                         lst.Add(new ItemConfig(type, id, active, name, sGroups, ptz, talk, micpairid, iol.Port));
-                        Jsinit += "var name_" + iol.Port + "_" + type + "_" + id + "=\"" + name.Replace("'", "") + "\";";
+                        Jsinit += "var name_" + iol.Port + "_" + type + "_" + id + "=\"" + HttpUtility.JavaScriptStringEncode(name) + "\";";
                     }
                 }
             }
@@ -326,7 +330,7 @@ namespace iSpyCentral
 
                 string thumb = "";
                 FileManagerTree.Append("<li class=\"closed\"><span class=\"folder\">");
-                FileManagerTree.Append(ic.Name);
+                FileManagerTree.Append(HttpUtility.HtmlEncode(ic.Name));
                 FileManagerTree.Append("</span><ul>");
                 
                 if(ic.ObjectType==1) 
@@ -390,7 +394,7 @@ namespace iSpyCentral
                 FileManagerTree.Append("</ul></li>");
 
                 sb.Append("{name: \"");
-                sb.Append(ic.Name);
+                sb.Append(HttpUtility.JavaScriptStringEncode(ic.Name));
                 sb.Append("\",type: ");
                 sb.Append(ic.ObjectType);
                 sb.Append(",id: ");
@@ -418,7 +422,7 @@ namespace iSpyCentral
             {
                groups = groups.Replace("&comma;", ",");
                 //do mask
-                bAccess = groups.ToLower().Trim().Split(',').Where(s => s.Trim() != "").Any(s => _accessMask.Contains(s));
+                bAccess = groups.ToLower().Trim().Split(',').Where(s => s.Trim() != "").Any(s => _accessMask.Contains(s.Trim()));
             }
             return bAccess;
         }
