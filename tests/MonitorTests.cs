@@ -50,7 +50,7 @@ namespace Tests
             {
                 sink.UseFor(_site);
                 _site.SetContent("URL", _site.Url + "/");
-                Assert.Equal("OK", alice.Json("SavePermissions", new { permissions = "-1|bob@example.com|false|false|all" }));
+                Assert.Equal("OK", alice.Json("SavePermissions", new { permissions = "-1|bob@example.com|false|false|a\"b" }));
                 var mail = sink.WaitFor(1);
                 Assert.Contains("To: bob@example.com", mail);
                 bob.Get(Regex.Match(mail, "<a href=\"" + Regex.Escape(_site.Url) + "(/accept_invite.aspx\\?ident=[0-9a-f-]+)\"").Groups[1].Value);
@@ -59,6 +59,7 @@ namespace Tests
             var config = Config(bob, "");
             Assert.Equal("alice-pc", At(config, "connectedServers", 0, "name"));
             Assert.Equal("bob@example.com", At(config, "accessServers", 0, "email"));
+            Assert.Equal("a\"b", At(config, "accessServers", 0, "accessMask"));
 
             Assert.Equal("OK", bob.Json("GenerateApiKey", new { appName = "Viewer" }));
             string key = _site.Sql("SELECT lower(AccessKey) FROM APIAccess WHERE Name = 'Viewer'");
@@ -72,6 +73,8 @@ namespace Tests
             Assert.Equal("OK", visitor.Json("AddApiPermission", new { id }));
             string token = Regex.Match(visitor.Get("/monitor/app/pages/api-access.aspx").Body, "<code>(\\w+)</code>").Groups[1].Value;
             Assert.Equal("alice-pc", At(new JavaScriptSerializer().DeserializeObject(Api(token, key)), "configuration", "connectedServers", 0, "name"));
+            _site.Connect("alice", "secret1", 8090, null, "a\"b");
+            Assert.Equal("a\"b", At(new JavaScriptSerializer().DeserializeObject(Api(token, key)), "configuration", "connectedServers", 0, "name"));
 
             int access = (int) At(config, "accessServers", 0, "id");
             Assert.Equal("v.CompleteFields", alice.Json("DeleteServer", new { iSpyAccessID = access }));

@@ -76,11 +76,12 @@ namespace Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint) listener.LocalEndpoint).Port;
-            Func<string> test = () => string.Join("|", _site.Soap("iSpySecure.asmx", "TestConnection2", "username", "tester", "password", "secret1", "port", port,
-                "identifier", "", "tryLoopback", false, "bIPv4", true, "ipAddress", "127.0.0.1", "useSsl", false).Elements().Select(e => e.Value));
-            Assert.Equal("OK|127.0.0.1:" + port + "|Connected", test());
+            Func<string, string> test = ip => string.Join("|", _site.Soap("iSpySecure.asmx", "TestConnection2", "username", "tester", "password", "secret1", "port", port,
+                "identifier", "", "tryLoopback", false, "bIPv4", true, "ipAddress", ip, "useSsl", false).Elements().Select(e => e.Value));
+            Assert.Equal("OK|127.0.0.1:" + port + "|Connected", test("127.0.0.1"));
+            Assert.Equal("OK|127.0.0.1:" + port + "|Connected", test("127.0.0.2"));
             listener.Stop();
-            Assert.StartsWith("Failed|127.0.0.1:" + port + "|", test());
+            Assert.StartsWith("Failed|127.0.0.1:" + port + "|", test("127.0.0.1"));
         }
 
         [Fact]

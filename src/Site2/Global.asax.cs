@@ -78,7 +78,7 @@ namespace iSpyCentral
                     ResetConnections();
                 }
 
-                log += "Checking Disconnects<br/>";
+                log = "Checking Disconnects<br/>";
                 DAL.SendDisconnectNotifications();
 
             }

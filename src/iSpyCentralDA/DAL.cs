@@ -48,14 +48,14 @@ namespace iSpyCentralDA
         }
 
         /// <summary>
-        /// Tries to reach the server at its public address and port: "OK" or "Failed", the address, what was found.
+        /// Tries to reach the server at the address it calls from and its port: "OK" or "Failed", the address, what was found.
         /// </summary>
         public static string[] TestConnection2(string username, string password, int port, string identifier, bool tryLoopback, bool bIPv4, string ipAddress, bool useSsl)
         {
             if (Shared.CheckLogin(username, password) == null)
                 return new[] { LoginFailed };
 
-            string address = PublicAddress(ipAddress);
+            string address = Shared.RemoteIP;
             try
             {
                 using (var client = new TcpClient())

@@ -25,7 +25,8 @@ namespace iSpyCentral.Webservices
             }
             else
             {
-                var guid = new Guid(key);
+                Guid guid;
+                Guid.TryParse(key, out guid);
                 var apiAccess = DAL.ApiAccesses.Single(p => p.Id == apiPerm.APIAccessID);
                 if (apiAccess.AccessKey != guid)
                 {
@@ -71,16 +72,16 @@ namespace iSpyCentral.Webservices
                 servers +=
                     string.Format(
                         "{{\"name\":\"{0}\",\"wanPort\":{1},\"lanPort\":{2},\"overrideURL\":\"{3}\",\"version\":\"0\",\"ssl\":{4},\"connected\":{5},\"loopback\":{6},\"auth\":\"{7}\",\"serverIP\":\"{8}\",\"localIP\":\"{9}\",\"useLANIP\":{10},\"clientIP\":\"{11}\",\"platform\":\"{12}\"}},",
-                        oa.ComputerName,
+                        Extensions.JSSafe(oa.ComputerName),
                         oa.Port,
                         oa.Internal_Port,
-                        oas,
+                        Extensions.JSSafe(oas),
                         Request.IsSecureConnection.ToString().ToLowerInvariant(),
                         oa.IsConnected.ToString().ToLowerInvariant(),
                         lb.ToString().ToLowerInvariant(),
                         oa.AuthenticationCode,
-                        oa.IPAddress,
-                        oa.Internal_IPAddress,
+                        Extensions.JSSafe(oa.IPAddress),
+                        Extensions.JSSafe(oa.Internal_IPAddress),
                         ssl.ToString().ToLowerInvariant(),
                         HttpContext.Current.RemoteIP(),
                         at

@@ -58,8 +58,8 @@ namespace selviRel.monitor.app.js
                                     Output +=
                                         string.Format(
                                             "{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":false,\"accessMask\":\"{3}\",\"ident\":\"{4}\",\"online\":{5}}},",
-                                            ai.EmailAddress, ai.ID,
-                                            ai.ReadOnly.ToString().ToLowerInvariant(), ai.AccessMask, ai.Ident,
+                                            Extensions.JSSafe(ai.EmailAddress), ai.ID,
+                                            ai.ReadOnly.ToString().ToLowerInvariant(), Extensions.JSSafe(ai.AccessMask), ai.Ident,
                                             db.ObjectLists.Where(p => p.UserID == ai.FromUserID).ToList().Any(p => p.IsConnected).ToString().ToLowerInvariant());
                                 }
                                 break;
@@ -93,7 +93,7 @@ namespace selviRel.monitor.app.js
                     const string pd = "false";
                     AccountType = "Active";
 
-                    AccountDetails = string.Format("{{\"username\":\"{0}\",\"email\":\"{1}\",\"enablePasswordReset\":{2},\"mobileNumber\":\"{3}\",\"timeZone\":{4},\"id\":{5},\"ident\":\"{6}\",\"prePay\":{7}}}", Extensions.JSSafe(us.Username), us.EmailAddress, ep.ToString().ToLowerInvariant(), us.MobileNumber, us.TimeZone, us.UserID, us.UserIdent, pd);
+                    AccountDetails = string.Format("{{\"username\":\"{0}\",\"email\":\"{1}\",\"enablePasswordReset\":{2},\"mobileNumber\":\"{3}\",\"timeZone\":{4},\"id\":{5},\"ident\":\"{6}\",\"prePay\":{7}}}", Extensions.JSSafe(us.Username), Extensions.JSSafe(us.EmailAddress), ep.ToString().ToLowerInvariant(), Extensions.JSSafe(us.MobileNumber), us.TimeZone, us.UserID, us.UserIdent, pd);
 
 
                     //access permissionslist
@@ -113,7 +113,7 @@ namespace selviRel.monitor.app.js
                         var enabled = rr.Any(p => p.IsConnected);
                         if (ai.FromUserID != SessionObject.UserId)
                         {
-                            AccessServers += string.Format("{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"online\":{5}}},", ai.EmailAddress, ai.ID, ai.ReadOnly.ToString().ToLowerInvariant(), ptz.ToString().ToLowerInvariant(), ai.AccessMask, enabled.ToString().ToLowerInvariant());
+                            AccessServers += string.Format("{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"online\":{5}}},", Extensions.JSSafe(ai.EmailAddress), ai.ID, ai.ReadOnly.ToString().ToLowerInvariant(), ptz.ToString().ToLowerInvariant(), Extensions.JSSafe(ai.AccessMask), enabled.ToString().ToLowerInvariant());
 
                             ConnectedServers += RenderServers(ai.FromUserID, ai);
                         }
@@ -123,10 +123,10 @@ namespace selviRel.monitor.app.js
                             AccessPermissions +=
                                 string.Format(
                                     "{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"ident\":\"{5}\",\"online\":{6}}},",
-                                    ai.EmailAddress, ai.ID,
+                                    Extensions.JSSafe(ai.EmailAddress), ai.ID,
                                     ai.ReadOnly.ToString().ToLowerInvariant(),
                                     ptz.ToString().ToLowerInvariant(),
-                                    ai.AccessMask, ai.Ident, enabled.ToString().ToLowerInvariant());
+                                    Extensions.JSSafe(ai.AccessMask), ai.Ident, enabled.ToString().ToLowerInvariant());
                         }
                     }
                     AccessServers = AccessServers.Trim(',');
@@ -167,10 +167,10 @@ namespace selviRel.monitor.app.js
                 ConnectedServers +=
                     string.Format(
                         "{{\"name\":\"{0}\",\"wanPort\":{1},\"lanPort\":{2},\"overrideURL\":\"{3}\",\"version\":\"0\",\"ssl\":{4},\"connected\":{5},\"loopback\":{6},\"auth\":\"{7}\",\"serverIP\":\"{8}\",\"localIP\":\"{9}\",\"useLANIP\":true,\"clientIP\":\"{10}\",\"connectionFailed\":false,\"iSpyAccessID\":{11},\"subscribed\":true,\"platform\":\"{12}\",\"latestVersion\":\"0\",\"updateAvailable\":false,\"notify\":false,\"hasExtendedAPI\":{13},\"include\":{14},\"ServerID\":{15}}},",
-                        Extensions.JSSafe(ObjectList.ComputerName), ObjectList.Port, ObjectList.Internal_Port, url,
+                        Extensions.JSSafe(ObjectList.ComputerName), ObjectList.Port, ObjectList.Internal_Port, Extensions.JSSafe(url),
                         Request.IsSecureConnection.ToString().ToLowerInvariant(),
                         ObjectList.IsConnected.ToString().ToLowerInvariant(), b.ToString().ToLowerInvariant(),
-                        ObjectList.AuthenticationCode, ObjectList.IPAddress, ObjectList.Internal_IPAddress,
+                        ObjectList.AuthenticationCode, Extensions.JSSafe(ObjectList.IPAddress), Extensions.JSSafe(ObjectList.Internal_IPAddress),
                         Extensions.RemoteIP(HttpContext.Current), iid.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         s, lanip, lanip,
                         ObjectList.ID.ToString(System.Globalization.CultureInfo.InvariantCulture));
