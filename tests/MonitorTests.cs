@@ -125,6 +125,9 @@ namespace Tests
             Assert.Single(list);
             Assert.Equal(true, At(list, 0, "readOnly"));
             Assert.Equal("cams", At(list, 0, "accessMask"));
+            Assert.Equal("OK", owner.Json("SavePermissions", new { permissions = "-1|jo,e@example.com|false|false|all" }));
+            Thread.Sleep(1000);
+            Assert.Single((object[]) Config(owner, "?subset=accessPermissions"));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace iSpyCentral.admin
                 {
                     connList += " title=\"inaccessible - insufficient licenses\" class=\"blocked\"";
                 }
-                connList += "><td>"+o.IPAddress + "</td><td>" + o.Port + "</td><td>" + o.LastConnected.AddHours(o.User.TimeZone).ToLongTimeString() + "</td><td>" + o.ComputerName + "</td><td>" + HttpUtility.HtmlEncode(o.User.Username) + "</td></tr>";
+                connList += "><td>"+o.IPAddress + "</td><td>" + o.Port + "</td><td>" + o.LastConnected.AddHours(o.User.TimeZone).ToLongTimeString() + "</td><td>" + HttpUtility.HtmlEncode(o.ComputerName) + "</td><td>" + HttpUtility.HtmlEncode(o.User.Username) + "</td></tr>";
                 i++;
             }
 

@@ -15,8 +15,17 @@ namespace iSpyCentral
     {
         public static bool SendHtmlEmail(string toAddress, string fromAddress, string replyTo, string subject, string body, out string error, byte[] image = null)
         {
-            var message = new MailMessage(fromAddress, toAddress, subject, body);
-            message.ReplyToList.Add(replyTo);
+            MailMessage message;
+            try
+            {
+                message = new MailMessage(fromAddress, toAddress, subject, body);
+                message.ReplyToList.Add(replyTo);
+            }
+            catch (FormatException ex)
+            {
+                error = ex.Message;
+                return false;
+            }
             if (image != null)
                 message.Attachments.Add(new Attachment(new MemoryStream(image), "image.jpg", "image/jpeg"));
             return Send(message, out error);
