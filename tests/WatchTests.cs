@@ -148,6 +148,37 @@ namespace Tests
             Assert.Equal("/mobile/overview.aspx", b.Get("/mobile/member.aspx").Location);
             Assert.Equal("/mobile/livegrabs.aspx", b.Get("/mobile/simple.aspx").Location);
             Assert.Contains("You do not have permission", b.Get("/mobile/denied.aspx").Body);
+            live = b.Get("/mobile/watchlive.aspx?port=8106&id=01&otid=02&back=http://example.com/detail").Body;
+            Assert.Contains("var OTID=2, OID=1,", live);
+            Assert.Contains("<a href=\"overview.aspx?port=8106&id=1&otid=2\"", live);
+            Assert.Contains("href=\"a&quot;b.aspx", b.Get("/mobile/watchlive.aspx?port=8106&id=1&otid=2&back=a%22b").Body);
+            Assert.Contains("var OTID=2, OID=3, PORT=8106;", b.Get("/mobile/talk.aspx?port=8106&id=03&otid=2").Body);
+            Assert.Contains("OID=3, PORT=8106,", b.Get("/mobile/detail.aspx?port=08106&id=03&otid=2").Body);
+            _site.Connect("mobi", "secret1", 8114, Objects, "pc-two", "203.0.113.9");
+            Assert.Contains("SERVERADDRESS=\"http://192.168.0.5", b.Get("/mobile/showcommands.aspx?port=8106").Body);
+            Assert.Contains("SERVERADDRESS=\"http://192.168.0.5", b.Get("/mobile/talk.aspx?port=8106&id=3&otid=2").Body);
+
+            var odd = _site.NewUser("Tom&Jerry");
+            _site.Connect("Tom&Jerry", "secret1", 8113, "2,1,True,Tom & \"Jerry\" <b>,0,0,g,0,True,-1\n1,2,True,Mic <i>,0,0,g\n", "Tom's <PC>");
+            string n = "Tom &amp; &quot;Jerry&quot; &lt;b&gt;</h";
+            var ov = odd.Get("/mobile/overview.aspx").Body;
+            Assert.Contains("<h3>" + n, ov);
+            Assert.Contains("<h3>Mic &lt;i&gt;</h3>", ov);
+            Assert.Contains("<h3>Tom&#39;s &lt;PC&gt;</h3><h4>" + n, odd.Get("/mobile/livegrabs.aspx").Body);
+            Assert.Contains(">Toms &lt;PC&gt;</a>", odd.Get("/mobile/remotecommands.aspx").Body);
+            var all = odd.Get("/mobile/watchall.aspx").Body;
+            Assert.Contains("section: \"Tom\\u0027s \\u003cPC\\u003e\"", all);
+            Assert.Contains("\\\"Jerry\\\" \\u003cb\\u003e\";", all);
+            Assert.Contains("\\\"Jerry\\\" \\u003cb\\u003e\",type: 2", all);
+            Assert.Contains("name_8113=\"Tom\\u0027s", all);
+            Assert.Contains("<p>Tom&#39;s &lt;PC&gt; - is", all);
+            Assert.Contains("<h1>Talk: " + n, odd.Get("/mobile/talk.aspx?port=8113&id=1&otid=2").Body);
+            Assert.Contains("<h1>" + n, odd.Get("/mobile/detail.aspx?port=8113&id=1&otid=2").Body);
+            Assert.Contains("<h1>Not Found", odd.Get("/mobile/detail.aspx?port=8113&id=2&otid=2").Body);
+            Assert.Contains("<h3>" + n, odd.Get("/mobile/watchlive.aspx?port=8113&id=1&otid=2").Body);
+            Assert.Contains("find that camera", odd.Get("/mobile/watchlive.aspx?port=8113&id=2&otid=2").Body);
+            Share(odd, "mobi@example.com", "", b);
+            Assert.Contains(">Tom&amp;Jerry</a>", b.Get("/mobile/overview.aspx").Body);
 
             var none = _site.NewUser("nomobi");
             Assert.Contains("No servers are connected", none.Get("/mobile/overview.aspx").Body);
@@ -188,7 +219,7 @@ namespace Tests
             string id = Share(olga, "gus@example.com", "outside", gus);
             _site.Connect("olga", "secret1", 8112, null);
             Assert.Equal(200, gus.Get("/mobile/access.aspx?AccessID=" + id).Status);
-            _site.Connect("olga", "secret1", 8112, "2,1,True,Porch Cam,0,0,outside,0,False,-1\n2,2,True,Nursery,0,0,inside,0,False,-1\n1,3,True,Porch mic,0,0,outside");
+            _site.Connect("olga", "secret1", 8112, "2,4,True,Shed cam,0,0\n2,1,True,Porch Cam,0,0,outside,0,False,-1\n2,2,True,Nursery,0,0,inside,0,False,-1\n1,3,True,Porch mic,0,0,outside");
 
             Assert.Contains("<a href=\"access.aspx?AccessID=" + id + "\" data-ajax=\"false\">olga</a>", gus.Get("/mobile/overview.aspx").Body);
             var body = gus.Get("/mobile/access.aspx?AccessID=" + id).Body;
@@ -197,6 +228,8 @@ namespace Tests
             Assert.DoesNotContain("Nursery", body);
             Assert.Contains("<a href=\"livegrabs.aspx?AccessID=" + id + "\"", body);
             Assert.Contains("<a href=\"watchlive.aspx?port=8112&id=1&otid=2&back=livegrabs&AccessID=" + id + "\">", gus.Get("/mobile/livegrabs.aspx?AccessID=" + id).Body);
+            Assert.DoesNotContain("Shed cam", gus.Get("/mobile/livegrabs.aspx?AccessID=" + id).Body);
+            Assert.Contains("name: \"Porch Cam\"", gus.Get("/mobile/watchall.aspx?AccessID=" + id).Body);
         }
 
         [Fact]

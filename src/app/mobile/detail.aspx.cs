@@ -53,7 +53,7 @@ namespace iSpyCentral.mobile
 
                 var otid = Convert.ToInt32(Request.QueryString["otid"]);
 
-                Jsinit += "var OTID=" + otid + ", OID=" + Request.QueryString["id"] + ", PORT=" + Request.QueryString["port"] + ",READONLY=" + read.ToString().ToLower() + ";";
+                Jsinit += "var OTID=" + otid + ", OID=" + Convert.ToInt32(Request.QueryString["id"]) + ", PORT=" + Convert.ToInt32(Request.QueryString["port"]) + ",READONLY=" + read.ToString().ToLower() + ";";
 
                 ltlYouTube.Visible = (otid == 2);
                 int port = Convert.ToInt32(Request.QueryString["port"]);
@@ -93,7 +93,7 @@ namespace iSpyCentral.mobile
 
             Jsinit += "var SERVERADDRESS=\"" + url + "\";var AUTH=\"" + iol.AuthenticationCode + "\";";
 
-            var lines = iol.ObjectList1.Split('\n');
+            var lines = iol.ObjectList1.Trim('\n').Split('\n');
             foreach (var line in lines)
             {
                 var args = line.Split(',');
@@ -110,7 +110,7 @@ namespace iSpyCentral.mobile
                     if (typeid == Convert.ToInt32(Request.QueryString["otid"]) &&
                         oid == Convert.ToInt32(Request.QueryString["id"]))
                     {
-                        ObjectName = Shared.Shorten(args[3], 35);
+                        ObjectName = HttpUtility.HtmlEncode(Shared.Shorten(args[3], 35));
 
                         options = "";
                         if (typeid == 2 && isEnabled)

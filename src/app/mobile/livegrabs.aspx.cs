@@ -92,11 +92,11 @@ namespace iSpyCentral.mobile
         private string FormatImage(ObjectList iol, Boolean bLanip)
         {
             string f = "";
-            f += "<div data-role=\"collapsible\" data-collapsed=\"false\" data-ajax=\"false\"><h3>" + iol.ComputerName + "</h3>";
+            f += "<div data-role=\"collapsible\" data-collapsed=\"false\" data-ajax=\"false\"><h3>" + HttpUtility.HtmlEncode(iol.ComputerName) + "</h3>";
             bool bWan;
             ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bWan);
 
-            var lines = iol.ObjectList1.Split('\n');
+            var lines = iol.ObjectList1.Trim('\n').Split('\n');
             var r = new Random();
 
             foreach (var line in lines)
@@ -114,6 +114,7 @@ namespace iSpyCentral.mobile
                         if (_isAccess && !CheckAccess(objGroups)) continue;
                         if (objGroups.IndexOf("EXCLUDE", StringComparison.OrdinalIgnoreCase) != -1) continue;
                     }
+                    else if (_isAccess && !CheckAccess("")) continue;
                     switch (args[0])
                     {
                         case "2":
@@ -134,7 +135,7 @@ namespace iSpyCentral.mobile
                                            img = "" + ServerAddress + "livefeed?oid=" + oid + "&size=" + size + "&auth=" +
                                                  iol.AuthenticationCode + "&r=" + r.Next();
                                     if (AccessID > 0) url += "&AccessID=" + AccessID;
-                                    f += "<h4>" + sObjName + "</h4>";
+                                    f += "<h4>" + HttpUtility.HtmlEncode(sObjName) + "</h4>";
                                     f += "<a href=\"" + url + "\">";
                                     f += "<img src=\"" + img + "\" style=\"" + wh + "\"/>";
                                     f += "</a>";
@@ -155,7 +156,7 @@ namespace iSpyCentral.mobile
             {
                 groups = groups.Replace("&comma;", ",");
                 var objectGroup = groups.ToLower().Trim().Split(',').Where(s => s.Trim() != "");
-                show = objectGroup.Any(s => _accessMask.Contains(s));
+                show = objectGroup.Any(s => _accessMask.Contains(s.Trim()));
             }
             return show;
         }
@@ -172,7 +173,7 @@ namespace iSpyCentral.mobile
                     var args = line.Split(',');
                     if (args[0] != "OK")
                     {
-                        var objGroups = args[6];
+                        var objGroups = args.Length >= 7 ? args[6] : "";
                         if (CheckAccess(objGroups))
                         {
                             debit = true;

@@ -85,7 +85,7 @@ namespace iSpyCentral.mobile
             {
                 name = iol.ComputerName;
             }
-            name = name.Replace("'", "");
+            name = HttpUtility.HtmlEncode(name.Replace("'", ""));
             f += "<li><a href=\"showcommands.aspx?port=" + iol.Port;
             if (AccessID > 0) f += "&AccessID=" + AccessID;
             f += "\" data-ajax=\"false\">" + name + "</a></li>";

@@ -67,7 +67,7 @@ namespace iSpyCentral.mobile
                 {
                     if (Request.Cookies["uselanip"].Value.ToLower() == "false") bLanip = false;
                 }
-                FormatOverview(l.First(), bLanip);
+                FormatOverview(l.FirstOrDefault(p => p.Port == Convert.ToInt32(Request.QueryString["port"])) ?? l.First(), bLanip);
 
                 if (l.Count > 1)
                     ServerAddress = "Multiple Servers";

@@ -70,7 +70,7 @@ namespace iSpyCentral.mobile
             if (accessList.Count > 0)
             {
                 foreach (var ac in accessList)
-                    AccessList += "<li><a href=\"access.aspx?AccessID=" + ac.ID + "\" data-ajax=\"false\">" + ac.User.Username + "</a></li>";
+                    AccessList += "<li><a href=\"access.aspx?AccessID=" + ac.ID + "\" data-ajax=\"false\">" + HttpUtility.HtmlEncode(ac.User.Username) + "</a></li>";
             }
             pnlAccess.Visible = AccessList != "";
 
@@ -128,6 +128,7 @@ namespace iSpyCentral.mobile
                 }
                 else
                     ulSubMenu.Visible = false;
+                db.Dispose();
 
         }
         private string FormatOverview(ObjectList iol, bool bLanip, User u)
@@ -155,7 +156,7 @@ namespace iSpyCentral.mobile
                         bool talk = false;
                         bool active = Convert.ToBoolean(config[2]);
                         string name = config[3];
-                        string groups = config[6];
+                        string groups = config.Length >= 7 ? config[6] : "";
                         int ptz = -1;
                         if (config.Length >= 9)
                         {
@@ -207,7 +208,7 @@ namespace iSpyCentral.mobile
                             q += "<li data-ajax=\"false\">";
                             q += "<a href=\"" + link + "\" data-ajax=\"false\">";
                             q += "<img src=\"" + thumb + "\"/>";
-                            q += "<h3>" + mName + "</h3>";
+                            q += "<h3>" + HttpUtility.HtmlEncode(mName) + "</h3>";
                             q += "<p>";
                             q += cfg.Active ? "Online" : "Offline";
                             q += "</p>";
@@ -229,7 +230,7 @@ namespace iSpyCentral.mobile
                             q += "<li data-ajax=\"false\">";
                             q += "<a href=\"" + link + "\" data-ajax=\"false\">";
                             q += "<img src=\"" + thumb + "\"/>";
-                            q += "<h3>" + sName + "</h3>";
+                            q += "<h3>" + HttpUtility.HtmlEncode(sName) + "</h3>";
                             q += "<p>";
                             q += cfg.Active ? "Online" : "Offline";
                             q += "</p>";

@@ -72,7 +72,7 @@ namespace iSpyCentral.mobile
             }
 
 
-            FormatOverview(connectedEntries.First(),bLanip);
+            FormatOverview(connectedEntries.FirstOrDefault(p => p.Port == Convert.ToInt32(Request.QueryString["port"])) ?? connectedEntries.First(),bLanip);
 
             if (connectedEntries.Count > 1)
                 ServerAddress = "Multiple Servers";
@@ -80,13 +80,14 @@ namespace iSpyCentral.mobile
             Port = Convert.ToInt32(Request.QueryString["port"]);
 
 
-            Jsinit += "var OTID=" + Request.QueryString["otid"] + ", OID=" + Request.QueryString["id"] + ", PORT=" + Port + ";";
+            Jsinit += "var OTID=" + Convert.ToInt32(Request.QueryString["otid"]) + ", OID=" + Convert.ToInt32(Request.QueryString["id"]) + ", PORT=" + Port + ";";
             backlink = "detail.aspx?port=" + Port + "&id=" + Request.QueryString["id"] + "&otid=" + Request.QueryString["otid"];
             if (AccessID > 0)
                 backlink += "&AccessID=" + AccessID;
 
             if (ObjectName == "")
                 ObjectName = "Not Found";
+            db.Dispose();
 
         }
         private void FormatOverview(ObjectList iol, bool bLanip)
@@ -96,7 +97,7 @@ namespace iSpyCentral.mobile
 
             Jsinit += "var SERVERADDRESS=\"" + ServerAddress + "\";var AUTH=\"" + iol.AuthenticationCode + "\";";
 
-            string[] l = iol.ObjectList1.Split('\n');
+            string[] l = iol.ObjectList1.Trim('\n').Split('\n');
 
             foreach (string config in l)
             {
@@ -109,7 +110,7 @@ namespace iSpyCentral.mobile
 
                     if ((p[0] == Request.QueryString["otid"]) && (objectid == Convert.ToInt32(Request.QueryString["id"])))
                     {
-                        ObjectName = name;
+                        ObjectName = HttpUtility.HtmlEncode(name);
                     }
                 }
             }

@@ -129,7 +129,7 @@ namespace iSpyCentral.mobile
             foreach (var iol in connectedEntries)
             {
                 s1.Append("{ section: \"");
-                s1.Append(iol.ComputerName);
+                s1.Append(HttpUtility.JavaScriptStringEncode(iol.ComputerName));
                 s1.Append("\", id: ");
                 s1.Append(iol.Port);
                 s1.Append(", rowItems: [");
@@ -148,6 +148,7 @@ namespace iSpyCentral.mobile
 
             Objects = s1.ToString();
             JsPorts = JsPorts.Trim(',');
+            db.Dispose();
 
 
 
@@ -170,7 +171,7 @@ namespace iSpyCentral.mobile
             if (!String.IsNullOrEmpty(iol.ComputerName))
                 pcn = iol.ComputerName;
 
-            pcn = pcn.Replace("'", "");
+            pcn = HttpUtility.JavaScriptStringEncode(pcn);
             Jsinit += "var name_" + iol.Port + "=\"" + pcn + "\";";
 
 
@@ -182,7 +183,7 @@ namespace iSpyCentral.mobile
                 if (subscribed)
                 {
                     //offline
-                    Warnings += iol.ComputerName + " - is unavailable remotely.";
+                    Warnings += HttpUtility.HtmlEncode(iol.ComputerName) + " - is unavailable remotely.";
                 }
             }
 
@@ -201,7 +202,7 @@ namespace iSpyCentral.mobile
                         bool talk = false;
                         bool active = Convert.ToBoolean(config[2]);
                         string name = config[3];
-                        string groups = config[6];
+                        string groups = config.Length >= 7 ? config[6] : "";
                         int ptz = -1;
                         if (_isAccess && !CheckAccess(groups))
                             continue;
@@ -216,7 +217,7 @@ namespace iSpyCentral.mobile
                         int objectType = Convert.ToInt32(config[0]);
                         if (objectType == 2 && config.Length < 10)
                         {
-                            Warnings += iol.ComputerName + " is running an old version of talrania.";
+                            Warnings += HttpUtility.HtmlEncode(iol.ComputerName) + " is running an old version of talrania.";
                             return "";
                         }
                         int objectId = Convert.ToInt32(config[1]);
@@ -230,7 +231,7 @@ namespace iSpyCentral.mobile
                     }
                         l1.Add(new ItemConfig(objectType, objectId, active, name, groups, pairid, talk, ptz, iol.Port));
 
-                        Jsinit += "var name_"+iol.Port+"_" + objectType + "_" + objectId + "=\"" + name.Replace("'","") + "\";";
+                        Jsinit += "var name_"+iol.Port+"_" + objectType + "_" + objectId + "=\"" + HttpUtility.JavaScriptStringEncode(name) + "\";";
 
                     }
                 }
@@ -264,7 +265,7 @@ namespace iSpyCentral.mobile
 
 
                     l.Append("{name: \"");
-                    l.Append(cfg.Name);
+                    l.Append(HttpUtility.JavaScriptStringEncode(cfg.Name));
 
                     l.Append("\",type: ");
                     l.Append(cfg.ObjectType);

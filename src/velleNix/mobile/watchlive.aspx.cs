@@ -85,11 +85,15 @@ namespace iSpyCentral.mobile
                 img = "<h2>Not Found</h2><ul class=\"data\"><li><p>Oops! Couldn't find that camera (or it's now offline)</p></li></ul>";
 
 
-            Jsinit += "var OTID=" + Request.QueryString["otid"] + ", OID=" + Request.QueryString["id"] + ", PORT=" + port + ";";
-            backlink = Request.QueryString["back"] + ".aspx?port=" + port + "&id=" + Request.QueryString["id"] + "&otid=2";
+            Jsinit += "var OTID=" + Convert.ToInt32(Request.QueryString["otid"]) + ", OID=" + Convert.ToInt32(Request.QueryString["id"]) + ", PORT=" + port + ";";
+            var back = Request.QueryString["back"];
+            if (back == null || back.IndexOfAny(new[] { ':', '/', '\\' }) != -1)
+                back = "overview";
+            backlink = HttpUtility.HtmlEncode(back) + ".aspx?port=" + port + "&id=" + Convert.ToInt32(Request.QueryString["id"]) + "&otid=2";
 
             if (AccessID > 0)
                 backlink += "&AccessID=" + AccessID;
+            db.Dispose();
         }
       
 
@@ -101,7 +105,7 @@ namespace iSpyCentral.mobile
 
             Jsinit += "var SERVERADDRESS=\"" + ServerAddress + "\";var AUTH=\"" + iol.AuthenticationCode + "\";"; 
 
-            string[] l = iol.ObjectList1.Split('\n');
+            string[] l = iol.ObjectList1.Trim('\n').Split('\n');
 
             foreach (string config in l)
             {
@@ -137,7 +141,7 @@ namespace iSpyCentral.mobile
                                 CAMPORT = iol.Port.ToString(CultureInfo.InvariantCulture);
 
                                 FeedAddress = ServerAddress + "livefeed?oid=" + objectid + "&auth=" + iol.AuthenticationCode;
-                                return "<h3>" + name + "</h3>";
+                                return "<h3>" + HttpUtility.HtmlEncode(name) + "</h3>";
                             }
                         }
                     }
