@@ -9,7 +9,7 @@ using iSpyCentral;
 using iSpyCentralDA;
 
 
-namespace selviRel.Webservices
+namespace iSpyCentral.Webservices
 {
     [WebService(Namespace = "http://selvirel.com/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]

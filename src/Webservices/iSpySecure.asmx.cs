@@ -8,7 +8,7 @@ using System.Web.Script.Services;
 using iSpyCentral;
 using iSpyCentralDA;
 
-namespace selviRel.Webservices
+namespace iSpyCentral.Webservices
 {
     [WebService(Namespace = "http://selvirel.com/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]

@@ -5,7 +5,7 @@ using System.Linq;
 using iSpyCentral;
 using iSpyCentralDA;
 
-namespace selviRel.monitor
+namespace iSpyCentral.monitor
 {
     public partial class _default : Page
     {

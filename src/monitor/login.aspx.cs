@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 using iSpyCentralDA;
 using iSpyCentral;
 
-namespace selviRel.monitor
+namespace iSpyCentral.monitor
 {
     public partial class _login : Page
     {

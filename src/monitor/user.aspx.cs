@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using iSpyCentral;
 
-namespace selviRel.monitor
+namespace iSpyCentral.monitor
 {
     public partial class _user : Page
     {

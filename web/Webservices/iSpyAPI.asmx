@@ -1,1 +1,1 @@
-<%@ WebService Language="C#" Class="selviRel.Webservices.iSpyAPI" %>
+<%@ WebService Language="C#" Class="iSpyCentral.Webservices.iSpyAPI" %>

@@ -1,1 +1,1 @@
-<%@ WebService Language="C#" Class="selviRel.Webservices.iSpySecure" %>
+<%@ WebService Language="C#" Class="iSpyCentral.Webservices.iSpySecure" %>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor._default" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor._default" %>
 <!DOCTYPE html>
 <html>
 <head>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor._login" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor._login" %>
 <!DOCTYPE html>
 <html>
 <head>

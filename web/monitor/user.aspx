@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor._user" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor._user" %>
 <!DOCTYPE html>
 <html>
 <head>

@@ -11,7 +11,7 @@ using iSpyCentralDA;
 using System.Linq;
 using Extensions = iSpyCentral.Extensions;
 
-namespace selviRel.monitor.app.js
+namespace iSpyCentral.monitor.app.js
 {
     public partial class Config : System.Web.UI.Page
     {

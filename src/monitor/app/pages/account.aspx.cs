@@ -6,7 +6,7 @@ using iSpyCentral;
 using iSpyCentralDA;
 using System.Linq;
 
-namespace selviRel.monitor.app.pages
+namespace iSpyCentral.monitor.app.pages
 {
     public partial class account : System.Web.UI.Page
     {

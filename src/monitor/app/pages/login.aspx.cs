@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-namespace selviRel.monitor.app.pages
+namespace iSpyCentral.monitor.app.pages
 {
     public partial class login : System.Web.UI.Page
     {

@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using iSpyCentral;
 
-namespace selviRel.monitor.app.pages
+namespace iSpyCentral.monitor.app.pages
 {
     public partial class register : System.Web.UI.Page
     {

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor.app.js.Config" %>{"email":"<%= System.Web.HttpUtility.JavaScriptStringEncode(Email) %>",
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor.app.js.Config" %>{"email":"<%= System.Web.HttpUtility.JavaScriptStringEncode(Email) %>",
 "locked":<%= string.IsNullOrEmpty(Locked) ? "false" : Locked %>,
 "subscribed":<%= string.IsNullOrEmpty(Subscribed) ? "false" : Subscribed %>,
 "trial":<%= string.IsNullOrEmpty(Trial) ? "false" : Trial %>,

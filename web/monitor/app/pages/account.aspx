@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor.app.pages.account" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor.app.pages.account" %>
 <div id="account">
     <h2>Account</h2>
     <dl>

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor.app.pages.login" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor.app.pages.login" %>
 <form id="login">
     <h2>Sign in</h2>
     <label>Username <input type="text" id="username" name="username" value="<%= System.Web.HttpUtility.HtmlAttributeEncode(Username) %>" /></label><br />

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="selviRel.monitor.app.pages.register" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="iSpyCentral.monitor.app.pages.register" %>
 <form id="register" onsubmit="return registerUser();">
     <h2>Create an account</h2>
     <label>Username <input type="text" id="username" name="username" /></label><br />
