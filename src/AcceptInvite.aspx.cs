@@ -20,21 +20,21 @@ namespace iSpyCentral
             {
                 if (sOut == "")
                 {
-                    var x = db.Accesses.SingleOrDefault(p => p.Ident == g);
-                    if (x == null)
+                    var access = db.Accesses.SingleOrDefault(p => p.Ident == g);
+                    if (access == null)
                         sOut = "Access configuration not found - it may have been deleted.";
                     else
                     {
-                        if (x.FromUserID == SessionObject.UserId)
+                        if (access.FromUserID == SessionObject.UserId)
                         {
                             sOut =
                                 "You cannot add an access permission to your own account. Please <a href=\"default.aspx?logout=y\">logout</a> and try the link again.";
                         }
                         else
                         {
-                            if (x.UserID == null)
+                            if (access.UserID == null)
                             {
-                                x.UserID = SessionObject.UserId;
+                                access.UserID = SessionObject.UserId;
                                 db.SaveChanges();
                             }
                             else

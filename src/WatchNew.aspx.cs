@@ -169,10 +169,10 @@ namespace iSpyCentral
                 ServerAddress = ol.Count + " Servers";
             }
 
-            var v = db.Accesses.Where(p => p.UserID == SessionObject.UserId).OrderByDescending(p=>p.ID).ToList();
-            if (v.Count > 0)
+            var accesses = db.Accesses.Where(p => p.UserID == SessionObject.UserId).OrderByDescending(p=>p.ID).ToList();
+            if (accesses.Count > 0)
             {
-                foreach (Access a in v)
+                foreach (Access a in accesses)
                 {
                     ServerList += "<a href=\"watch_new.aspx?AccessID=" + a.ID + "\" ";
                     if (a.ID != aid)
@@ -321,8 +321,8 @@ namespace iSpyCentral
                 {
                     if (lst.Count(p=>p.ObjectType==2 && p.Micpairid == ic.ObjectId)>0)
                     {
-                        var m = lst.First(p => p.ObjectType == 2 && p.Micpairid == ic.ObjectId);
-                        Jsinit += "var pair_" + iol.Port + "_1_" + ic.ObjectId + "=" + m.ObjectId + ";";
+                        var camera = lst.First(p => p.ObjectType == 2 && p.Micpairid == ic.ObjectId);
+                        Jsinit += "var pair_" + iol.Port + "_1_" + ic.ObjectId + "=" + camera.ObjectId + ";";
                         continue;
                     }
                 }

@@ -49,16 +49,13 @@ namespace iSpyCentral
 
             using (var c = new dbEntities(Shared.ConnStr))
             {
-                // ReSharper disable NotAccessedVariable
-                string RemoteIP = Shared.RemoteIP;
-                // ReSharper restore NotAccessedVariable
                 bool readOnly = false;
                 int sessionUserID = SessionObject.UserId;
-                var AccessID = 0;
+                var accessId = 0;
                 if (Request.QueryString["AccessID"] != null)
                 {
-                    AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
-                    Access access = c.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
+                    accessId = Convert.ToInt32(Request.QueryString["AccessID"]);
+                    Access access = c.Accesses.SingleOrDefault(p => p.ID == accessId && p.UserID == SessionObject.UserId);
                     if (access != null)
                     {
                         sessionUserID = access.FromUserID;
@@ -78,7 +75,7 @@ namespace iSpyCentral
                         }
                         _isAccess = true;
 
-                        Poplink += "?AccessID=" + AccessID;
+                        Poplink += "?AccessID=" + accessId;
                     }
                 }
                 
@@ -199,7 +196,7 @@ namespace iSpyCentral
                     foreach (Access a in lstAccess)
                     {
                         ServerList += "<a href=\"watch_pop.aspx?AccessID=" + a.ID + "\" ";
-                        if (a.ID != AccessID)
+                        if (a.ID != accessId)
                             ServerList += "class=\"jq\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
                         else
                             ServerList += "class=\"jq active\">" + HttpUtility.HtmlEncode(a.User.Username) + "</a>";
@@ -242,8 +239,8 @@ namespace iSpyCentral
             string objectList = iol.ObjectList1;
             if (objectList == null)
                 return false;
-            string[] src2 = objectList.Trim(new[] {'\n'}).Split(new[] {'\n'});
-            foreach (string s in src2)
+            string[] lines = objectList.Trim(new[] {'\n'}).Split(new[] {'\n'});
+            foreach (string s in lines)
             {
                 if (!string.IsNullOrEmpty(s))
                 {
@@ -323,16 +320,14 @@ namespace iSpyCentral
                               HttpUtility.JavaScriptStringEncode(name) + "\";";
                 }
             }
-            foreach (
-                    ItemConfig cfg1 in configs)
+            foreach (ItemConfig cfg in configs)
             {
-                ItemConfig cfg = cfg1;
                 // if a camera is paired with this microphone, record the pairing and don't list the microphone separately
                 if (cfg.ObjectType == 1 && configs.Count(p => p.ObjectType == 2 && p.Micpairid == cfg.ObjectId) > 0)
                 {
-                    ItemConfig microphone =
+                    ItemConfig camera =
                         configs.First(p => p.ObjectType == 2 && p.Micpairid == cfg.ObjectId);
-                    Jsinit += "var pair_" + iol.Port + "_1_" + cfg.ObjectId + "=" + microphone.ObjectId + ";";
+                    Jsinit += "var pair_" + iol.Port + "_1_" + cfg.ObjectId + "=" + camera.ObjectId + ";";
                 }
                 else
                 {

@@ -23,9 +23,9 @@ namespace iSpyCentral
                 {
                     case "rac":
                         //reset alert counter
-                        var count =
+                        var u =
                             dc.Users.Single(p => p.UserID == SessionObject.UserId);
-                        count.AlertsSent = 0;
+                        u.AlertsSent = 0;
                         dc.SaveChanges();
                         dc.Dispose();
                         Response.Redirect(

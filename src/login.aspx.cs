@@ -87,7 +87,7 @@ namespace iSpyCentral
                 Message2 = "SMTP not configured.";
                 return;
             }
-            var qe = new System.Collections.Specialized.NameValueCollection
+            var values = new System.Collections.Specialized.NameValueCollection
                          {
                              {
                                  "REQUESTIDENT",
@@ -95,7 +95,7 @@ namespace iSpyCentral
                                  Shared.CurrentDate.Ticks.ToString(CultureInfo.InvariantCulture), Shared.Content("EncryptKey")))
                                  }
                          };
-            Mailer.SendHtmlTemplateEmail(u, "Password Reset", "forgottenpassword",false,qe);
+            Mailer.SendHtmlTemplateEmail(u, "Password Reset", "forgottenpassword",false,values);
             Message2 = "A password reset link has been sent. This will expire in one hour.";
             MessageColor = "#00B22D";
         }

@@ -23,11 +23,8 @@ namespace iSpyCentral
             {
                 Response.Redirect("login.aspx" + Shared.ReturnTo(HttpContext.Current), true);
             }
-            var bLanip = Shared.RemoteIP;
 
             int.TryParse(Request.QueryString["port"], out port);
-
-            dbEntities db = new dbEntities(Shared.ConnStr);
 
             List<ObjectList> ol = Shared.ObjectLists.Where(p => p.UserID == SessionObject.UserId && p.IsConnected && p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.LastConnected).ToList();
             ObjectList iol = ol.FirstOrDefault(p => p.Port == port);
@@ -65,7 +62,6 @@ namespace iSpyCentral
             {
                 phScroller.Visible = false;
             }
-            db.Dispose();
         }
     }
 }

@@ -15,10 +15,10 @@ namespace iSpyCentral
                 Message = "Reset failed - code not provided";
                 return;
             }
-            string[] dp = EncDec.DecryptData(req, Shared.Content("EncryptKey")).Split('|');
+            string[] parts = EncDec.DecryptData(req, Shared.Content("EncryptKey")).Split('|');
             long dt;
             Guid uident;
-            if (dp.Length == 1 || !long.TryParse(dp[1], out dt) || !Guid.TryParse(dp[0], out uident))
+            if (parts.Length == 1 || !long.TryParse(parts[1], out dt) || !Guid.TryParse(parts[0], out uident))
             {
                 Message = "Reset failed - this is an old reset link. Please generate a new one.";
                 return;

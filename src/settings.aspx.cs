@@ -59,19 +59,19 @@ namespace iSpyCentral
             connectServerSql = connectServerSql + " (SELECT COUNT(isc.ID) AS Expr1 FROM  ObjectLists AS isc WHERE (isc.UserID = isa.FromUserID) AND (isc.IsConnected = True)) AS ConnectedCount";
             connectServerSql = connectServerSql + " FROM Accesses AS isa INNER JOIN Users AS u ON u.UserID = isa.FromUserID WHERE (isa.UserID = @userId)";
             dc.Connection.Open();
-            var Command = dc.Connection.CreateCommand();
-            Command.CommandText = connectServerSql;
-            var userIdParameter = Command.CreateParameter();
+            var command = dc.Connection.CreateCommand();
+            command.CommandText = connectServerSql;
+            var userIdParameter = command.CreateParameter();
             userIdParameter.ParameterName = "userId";
             userIdParameter.Value = SessionObject.UserId;
-            Command.Parameters.Add(userIdParameter);
-            var Dr = Command.ExecuteReader(CommandBehavior.SequentialAccess);
-            while (Dr.Read())
+            command.Parameters.Add(userIdParameter);
+            var reader = command.ExecuteReader(CommandBehavior.SequentialAccess);
+            while (reader.Read())
             {
                 int val = 0;
                 try
                 {
-                    val = Convert.ToInt32(Dr["ConnectedCount"]);
+                    val = Convert.ToInt32(reader["ConnectedCount"]);
                 }
                 catch
                 {
@@ -81,13 +81,13 @@ namespace iSpyCentral
                 {
                     if (_isMobile == false)
                     {
-                        ConnectedServers += "<a href=\"watch_new.aspx?AccessID=" + Dr["ID"] + "\" class=\"jq\">" +
-                                            HttpUtility.HtmlEncode(Dr["Username"]) + "</a>, ";
+                        ConnectedServers += "<a href=\"watch_new.aspx?AccessID=" + reader["ID"] + "\" class=\"jq\">" +
+                                            HttpUtility.HtmlEncode(reader["Username"]) + "</a>, ";
                     }
                     else
                     {
-                        ConnectedServers += "<a href=\"mobile/access.aspx?AccessID=" + Dr["ID"] + "\" class=\"jq\">" +
-                                            HttpUtility.HtmlEncode(Dr["Username"]) + "</a>, ";
+                        ConnectedServers += "<a href=\"mobile/access.aspx?AccessID=" + reader["ID"] + "\" class=\"jq\">" +
+                                            HttpUtility.HtmlEncode(reader["Username"]) + "</a>, ";
                     }
                 }
             }

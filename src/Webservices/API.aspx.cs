@@ -42,11 +42,9 @@ namespace iSpyCentral.Webservices
                     {
                         var devUser = db.Users.Single(p=>p.UserID==apiPerm.UserID);
 
-                        string json = Request["data"];
+                        var servers = RenderConnectedServers(devUser).Trim(',');
 
-                        var res1 = RenderConnectedServers(devUser).Trim(',');
-
-                        ret = string.Format("{{\"configuration\": {{\"connectedServers\":[{0}]}}}}", res1);
+                        ret = string.Format("{{\"configuration\": {{\"connectedServers\":[{0}]}}}}", servers);
                     }
                 }
             }
@@ -65,10 +63,6 @@ namespace iSpyCentral.Webservices
                 {
                     oas += "/";
                 }
-                bool ssl = true;
-                var at = "iSpy";
-
-                bool lb = oa.Loopback;
                 servers +=
                     string.Format(
                         "{{\"name\":\"{0}\",\"wanPort\":{1},\"lanPort\":{2},\"overrideURL\":\"{3}\",\"version\":\"0\",\"ssl\":{4},\"connected\":{5},\"loopback\":{6},\"auth\":\"{7}\",\"serverIP\":\"{8}\",\"localIP\":\"{9}\",\"useLANIP\":{10},\"clientIP\":\"{11}\",\"platform\":\"{12}\"}},",
@@ -78,13 +72,13 @@ namespace iSpyCentral.Webservices
                         Extensions.JSSafe(oas),
                         Request.IsSecureConnection.ToString().ToLowerInvariant(),
                         oa.IsConnected.ToString().ToLowerInvariant(),
-                        lb.ToString().ToLowerInvariant(),
+                        oa.Loopback.ToString().ToLowerInvariant(),
                         oa.AuthenticationCode,
                         Extensions.JSSafe(oa.IPAddress),
                         Extensions.JSSafe(oa.Internal_IPAddress),
-                        ssl.ToString().ToLowerInvariant(),
+                        "true",
                         HttpContext.Current.RemoteIP(),
-                        at
+                        "iSpy"
                         );
             }
             return servers;

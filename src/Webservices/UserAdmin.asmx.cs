@@ -358,22 +358,22 @@ namespace iSpyCentral.Webservices
         private void SendAccessInvite(Access ia)
         {
             var url = Shared.Content("URL").TrimEnd('/');
-            var em = "<p style=\"font-family:Verdana;font-size:11px\">";
-            em += "Hello!<br/><br/>" + SessionObject.Username + " (" + SessionObject.EmailAddress +
+            var body = "<p style=\"font-family:Verdana;font-size:11px\">";
+            body += "Hello!<br/><br/>" + SessionObject.Username + " (" + SessionObject.EmailAddress +
                   ") has invited you to share cameras at <a href=\"" + url + "\">" + url + "</a>. iSpy is open-source software that uses your cameras and microphones to detect and record movement and sound.<br/><br/>";
-            em += "Please click the link below to accept this invitation and gain access to " +
+            body += "Please click the link below to accept this invitation and gain access to " +
                   SessionObject.Username + "'s cameras and microphones.<br/><br/>";
-            em += "<a href=\"" + url + "/accept_invite.aspx?ident=" + ia.Ident + "\">" + url + "/accept_invite.aspx?ident=" + ia.Ident + "</a><br/><br/>Kind regards<br/>";
-            em += "</p>";
+            body += "<a href=\"" + url + "/accept_invite.aspx?ident=" + ia.Ident + "\">" + url + "/accept_invite.aspx?ident=" + ia.Ident + "</a><br/><br/>Kind regards<br/>";
+            body += "</p>";
             var email = ia.EmailAddress;
-            var emfrom = SessionObject.EmailAddress;
+            var senderEmail = SessionObject.EmailAddress;
             ThreadPool.QueueUserWorkItem(a =>
                                              {
                                                  string err;
                                                  Mailer.SendHtmlEmail(email, Shared.Content("Noreply"),
                                                                       Shared.Content("Noreply"),
-                                                                      "Invitation to share cameras from " + emfrom,
-                                                                      em, out err);
+                                                                      "Invitation to share cameras from " + senderEmail,
+                                                                      body, out err);
                                              });
         }
 

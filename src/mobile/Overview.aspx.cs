@@ -74,19 +74,19 @@ namespace iSpyCentral.mobile
             }
             pnlAccess.Visible = AccessList != "";
 
-            var u1 = u;
+            var owner = u;
             if (Request.QueryString["AccessID"] != null)
             {
                 AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
                 var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
                 if (a != null)
                 {
-                    u1 = a.User;
+                    owner = a.User;
                     if (!String.IsNullOrEmpty(a.AccessMask))
                         _accessMask.AddRange(a.AccessMask.ToLower().Split(',').Select(g => g.Trim()).Where(g => g != ""));
                 }
             }
-            var connectedEntries = Shared.ObjectLists.Where(p => p.UserID == u1.UserID && p.IsConnected && p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.LastConnected).ToList();
+            var connectedEntries = Shared.ObjectLists.Where(p => p.UserID == owner.UserID && p.IsConnected && p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.LastConnected).ToList();
           
             var q = "";
 
@@ -118,7 +118,6 @@ namespace iSpyCentral.mobile
                             bLanip = false;
                         }
                     }
-                    connectedEntries = connectedEntries.ToList();
                     q = connectedEntries.Aggregate(q, (current, iol) => current + (FormatOverview(iol, bLanip, u)));
 
                     if (connectedEntries.Count > 1)
@@ -144,7 +143,7 @@ namespace iSpyCentral.mobile
             string[] cfglines = iol.ObjectList1.Trim('\n').Split('\n');
 
 
-            var l = new List<ItemConfig>();
+            var configs = new List<ItemConfig>();
 
             foreach (string t in cfglines)
             {
@@ -157,7 +156,7 @@ namespace iSpyCentral.mobile
                         bool active = Convert.ToBoolean(config[2]);
                         string name = config[3];
                         string groups = config.Length >= 7 ? config[6] : "";
-                        int ptz = -1;
+                        int micpairid = -1;
                         if (config.Length >= 9)
                         {
                             talk = Convert.ToBoolean(config[8]);
@@ -172,26 +171,26 @@ namespace iSpyCentral.mobile
                             return "";
                         }
                         int objectId = Convert.ToInt32(config[1]);
-                        int pairid = -1;
+                        int ptz = -1;
 
                         if ((config.Length >= 8) && (objectType == 2))
                         {
-                            pairid = Convert.ToInt32(config[7]);
+                            ptz = Convert.ToInt32(config[7]);
 
                             if (config.Length >= 10)
-                                ptz = Convert.ToInt32(config[9]);
+                                micpairid = Convert.ToInt32(config[9]);
                         }
 
-                        l.Add(new ItemConfig(objectType, objectId, active, name, groups, pairid, talk, ptz, iol.Port));
+                        configs.Add(new ItemConfig(objectType, objectId, active, name, groups, ptz, talk, micpairid, iol.Port));
                     }
                 }
             }
 
             //subscribed, build the list
             var rand = new Random();
-            foreach (var cfg in l)
+            foreach (var cfg in configs)
             {
-                if ((cfg.ObjectType == 1) && (l.Count(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId)) > 0))
+                if ((cfg.ObjectType == 1) && (configs.Count(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId)) > 0))
                 {
                     continue;
                 }

@@ -12,7 +12,7 @@ namespace iSpyCentral.mobile
 {
     public partial class Default : Page
     {
-        private const string Threealert = "<div class=\"ui-bar ui-bar-e\" data-icon=\"alert\"><h3>";
+        private const string AlertStart = "<div class=\"ui-bar ui-bar-e\" data-icon=\"alert\"><h3>";
         public string LoginLink = "";
         public string ErrorMessage = "";
         protected HtmlInputText txtUsername;
@@ -21,7 +21,7 @@ namespace iSpyCentral.mobile
         protected TextBox txtEmailAddress;
         protected Button btnSendPassword;
 
-        private static string Twoalert
+        private static string AlertEnd
         {
             get { return "</h3></div>"; }
         }
@@ -79,7 +79,7 @@ namespace iSpyCentral.mobile
             }
             else
             {
-                ErrorMessage = Threealert + "Login Failed." + Twoalert;
+                ErrorMessage = AlertStart + "Login Failed." + AlertEnd;
             }
         }
 
@@ -88,20 +88,20 @@ namespace iSpyCentral.mobile
             var u = Shared.UserGet(txtEmailAddress.Text.Trim());
             if (u == null)
             {
-                ErrorMessage = Threealert + "User account not found." + Twoalert;
+                ErrorMessage = AlertStart + "User account not found." + AlertEnd;
                 return;
             }
             if (!u.IsActive)
             {
-                ErrorMessage = Threealert + "Your account has been disabled by an administrator." + Twoalert;
+                ErrorMessage = AlertStart + "Your account has been disabled by an administrator." + AlertEnd;
                 return;
             }
             if (!Convert.ToBoolean(u.EnableReset))
             {
-                ErrorMessage = Threealert + "Password reset is disabled for this account (protected)." + Twoalert;
+                ErrorMessage = AlertStart + "Password reset is disabled for this account (protected)." + AlertEnd;
                 return;
             }
-            var pair = new NameValueCollection
+            var values = new NameValueCollection
                        {
                            {
                                "REQUESTIDENT",
@@ -110,8 +110,8 @@ namespace iSpyCentral.mobile
                                                       Shared.Content("EncryptKey")))
                                }
                        };
-            Mailer.SendHtmlTemplateEmail(u, "Password Reset", "forgottenpassword", false, pair);
-            ErrorMessage = Threealert + "Password reset link has been sent (expires in 1 hour)" + Twoalert;
+            Mailer.SendHtmlTemplateEmail(u, "Password Reset", "forgottenpassword", false, values);
+            ErrorMessage = AlertStart + "Password reset link has been sent (expires in 1 hour)" + AlertEnd;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace iSpyCentral.mobile
 
             using (var db = new dbEntities(Shared.ConnStr))
             {
-                var ast = SessionObject.UserId;
+                var userid = SessionObject.UserId;
                 var read = false;
                 if (Request.QueryString["AccessID"] != null)
                 {
@@ -37,14 +37,14 @@ namespace iSpyCentral.mobile
                     var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
                     if (a != null)
                     {
-                        ast = a.FromUserID;
+                        userid = a.FromUserID;
                         read = a.ReadOnly;
                     }
 
                     backlink = "access.aspx?AccessID=" + AccessID;
                 }
 
-                User u = Shared.UserGet(ast);
+                User u = Shared.UserGet(userid);
                 if (u.UserID == SessionObject.UserId)
                 {
                     SessionObject.AlertsSent = u.AlertsSent;
@@ -57,11 +57,11 @@ namespace iSpyCentral.mobile
 
                 ltlYouTube.Visible = (otid == 2);
                 int port = Convert.ToInt32(Request.QueryString["port"]);
-                var l = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
+                var server = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
                                                       p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.ID).
                     FirstOrDefault(p => p.Port == port);
 
-                if (l == null)
+                if (server == null)
                 {
                     pnlNewConnection.Visible = true;
                     pnlConnected.Visible = false;
@@ -75,7 +75,7 @@ namespace iSpyCentral.mobile
                 {
                     if (Request.Cookies["uselanip"].Value.ToLower() == "false") bLanip = false;
                 }
-                FormatObject(l, bLanip, u, read);
+                FormatObject(server, bLanip, u, read);
 
                 if (ObjectName == "")
                 {
@@ -88,8 +88,8 @@ namespace iSpyCentral.mobile
 
         private void FormatObject(ObjectList iol, Boolean bLanip, User u, Boolean read)
         {
-            Boolean bWan;
-            var url = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bWan);
+            Boolean bLan;
+            var url = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bLan);
 
             Jsinit += "var SERVERADDRESS=\"" + url + "\";var AUTH=\"" + iol.AuthenticationCode + "\";";
 
@@ -102,10 +102,10 @@ namespace iSpyCentral.mobile
                     var isEnabled = Convert.ToBoolean(args[2]);
                     var oid = Convert.ToInt32(args[1]);
                     var typeid = Convert.ToInt32(args[0]);
-                    bool bDM = false;
+                    bool talk = false;
                     if (args.Length >= 9)
                     {
-                        bDM = Convert.ToBoolean(args[8]);
+                        talk = Convert.ToBoolean(args[8]);
                     }
                     if (typeid == Convert.ToInt32(Request.QueryString["otid"]) &&
                         oid == Convert.ToInt32(Request.QueryString["id"]))
@@ -119,7 +119,7 @@ namespace iSpyCentral.mobile
                             if (AccessID > 0) options += "&AccessID=" + AccessID;
                             options += "\">Live</a></li>";
 
-                            if (bDM)
+                            if (talk)
                             {
                                 options += "<li><a href=\"talk.aspx?port=" + iol.Port + "&id=" + oid + "&otid=" + typeid;
                                 if (AccessID > 0) options += "&AccessID=" + AccessID;

@@ -27,14 +27,14 @@ namespace iSpyCentral.mobile
 
             using (var db = new dbEntities(Shared.ConnStr))
             {
-                var ast = SessionObject.UserId;
+                var userid = SessionObject.UserId;
                 if (Request.QueryString["AccessID"] != null)
                 {
                     AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
                     var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
                     if (a != null)
                     {
-                        ast = a.FromUserID;
+                        userid = a.FromUserID;
                         if (!string.IsNullOrEmpty(a.AccessMask))
                         {
                             foreach (var g in a.AccessMask.ToLower().Trim().Split(','))
@@ -47,18 +47,18 @@ namespace iSpyCentral.mobile
                     backlink = "access.aspx?AccessID=" + AccessID;
                 }
 
-                User u = Shared.UserGet(ast);
+                User u = Shared.UserGet(userid);
                 if (u.UserID == SessionObject.UserId)
                 {
                     SessionObject.AlertsSent = u.AlertsSent;
                     SessionObject.SmsCredits = u.SMSCredits;
                 }
 
-                var l = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
+                var servers = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
                                                       p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.ID).
                     ToList();
 
-                if (l.Count == 0)
+                if (servers.Count == 0)
                 {
                     pnlNewConnection.Visible = true;
                     pnlConnected.Visible = false;
@@ -67,7 +67,7 @@ namespace iSpyCentral.mobile
                 }
                 pnlNewConnection.Visible = false;
                 pnlConnected.Visible = true;
-                if (l.Count == 0)
+                if (servers.Count == 0)
                 {
                     pnlNewConnection.Visible = true;
                 }
@@ -78,13 +78,13 @@ namespace iSpyCentral.mobile
                     {
                         if (Request.Cookies["uselanip"].Value.ToLower() == "false") bLanip = false;
                     }
-                    foreach (var iol in l)
+                    foreach (var iol in servers)
                     {
                         if (CanConnectServer(iol))
                             list += FormatImage(iol, bLanip);
                     }
                 }
-                if (l.Count > 1)
+                if (servers.Count > 1)
                     ServerAddress = "Multiple Servers";
             }
         }
@@ -93,8 +93,8 @@ namespace iSpyCentral.mobile
         {
             string f = "";
             f += "<div data-role=\"collapsible\" data-collapsed=\"false\" data-ajax=\"false\"><h3>" + HttpUtility.HtmlEncode(iol.ComputerName) + "</h3>";
-            bool bWan;
-            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bWan);
+            bool bLan;
+            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bLan);
 
             var lines = iol.ObjectList1.Trim('\n').Split('\n');
             var r = new Random();
@@ -164,7 +164,7 @@ namespace iSpyCentral.mobile
         private bool CanConnectServer(ObjectList iol)
         {
             if (!_isAccess) return true;
-            var debit = false;
+            var canConnect = false;
             var lines = iol.ObjectList1.Trim('\n').Split('\n');
             foreach (var line in lines)
             {
@@ -176,13 +176,13 @@ namespace iSpyCentral.mobile
                         var objGroups = args.Length >= 7 ? args[6] : "";
                         if (CheckAccess(objGroups))
                         {
-                            debit = true;
+                            canConnect = true;
                             break;
                         }
                     }
                 }
             }
-            return debit;
+            return canConnect;
         }
     }
 }

@@ -25,31 +25,31 @@ namespace iSpyCentral.mobile
             if (SessionObject.UserId == -1) Response.Redirect("default.aspx" + Shared.ReturnTo(HttpContext.Current), true);
             using (var db = new dbEntities(Shared.ConnStr))
             {
-                var ast = SessionObject.UserId;
+                var userid = SessionObject.UserId;
                 if (Request.QueryString["AccessID"] != null)
                 {
                     AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
                     var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
                     if (a != null)
                     {
-                        ast = a.FromUserID;
+                        userid = a.FromUserID;
                     }
 
                     backlink = "access.aspx?AccessID=" + AccessID;
                 }
 
-                User u = Shared.UserGet(ast);
+                User u = Shared.UserGet(userid);
                 if (u.UserID == SessionObject.UserId)
                 {
                     SessionObject.AlertsSent = u.AlertsSent;
                     SessionObject.SmsCredits = u.SMSCredits;
                 }
 
-                var l = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
+                var servers = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
                                                       p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.ID).
                     ToList();
 
-                if (l.Count == 0)
+                if (servers.Count == 0)
                 {
                     pnlNewConnection.Visible = true;
                     pnlConnected.Visible = false;
@@ -65,21 +65,21 @@ namespace iSpyCentral.mobile
                     if (Request.Cookies["uselanip"].Value.ToLower() == "false") bLanip = false;
                 }
 
-                l = l.OrderBy(p => p.ComputerName).ToList();
-                foreach (var iol in l)
+                servers = servers.OrderBy(p => p.ComputerName).ToList();
+                foreach (var iol in servers)
                 {
                     List += FormatOverview(iol, bLanip);
                 }
-                if (l.Count > 1)
-                    ServerAddress = l.Count + " Servers";
+                if (servers.Count > 1)
+                    ServerAddress = servers.Count + " Servers";
             }
         }
 
         private string FormatOverview(ObjectList iol, Boolean bLanip)
         {
             string f = "";
-            Boolean bWan;
-            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bWan);
+            Boolean bLan;
+            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bLan);
             var name = "port " + iol.Port;
             if (!string.IsNullOrEmpty(iol.ComputerName))
             {

@@ -28,31 +28,31 @@ namespace iSpyCentral.mobile
 
             using (var db = new dbEntities(Shared.ConnStr))
             {
-                var ast = SessionObject.UserId;
+                var userid = SessionObject.UserId;
                 if (Request.QueryString["AccessID"] != null)
                 {
                     AccessID = Convert.ToInt32(Request.QueryString["AccessID"]);
                     var a = db.Accesses.SingleOrDefault(p => p.ID == AccessID && p.UserID == SessionObject.UserId);
                     if (a != null)
                     {
-                        ast = a.FromUserID;
+                        userid = a.FromUserID;
                     }
 
                     backlink = "remotecommands.aspx?AccessID=" + AccessID;
                 }
 
-                User u = Shared.UserGet(ast);
+                User u = Shared.UserGet(userid);
                 if (u.UserID == SessionObject.UserId)
                 {
                     SessionObject.AlertsSent = u.AlertsSent;
                     SessionObject.SmsCredits = u.SMSCredits;
                 }
 
-                var l = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
+                var servers = Shared.ObjectLists.Where(p => (p.UserID == u.UserID) && p.IsConnected &&
                                                       p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.ID).
                     ToList();
 
-                if (l.Count == 0)
+                if (servers.Count == 0)
                 {
                     pnlNewConnection.Visible = true;
                     pnlConnected.Visible = false;
@@ -67,9 +67,9 @@ namespace iSpyCentral.mobile
                 {
                     if (Request.Cookies["uselanip"].Value.ToLower() == "false") bLanip = false;
                 }
-                FormatOverview(l.FirstOrDefault(p => p.Port == Convert.ToInt32(Request.QueryString["port"])) ?? l.First(), bLanip);
+                FormatOverview(servers.FirstOrDefault(p => p.Port == Convert.ToInt32(Request.QueryString["port"])) ?? servers.First(), bLanip);
 
-                if (l.Count > 1)
+                if (servers.Count > 1)
                     ServerAddress = "Multiple Servers";
                 Port = Convert.ToInt32(Request.QueryString["port"]);
             }
@@ -77,8 +77,8 @@ namespace iSpyCentral.mobile
 
         private void FormatOverview(ObjectList iol, Boolean bLanip)
         {
-            Boolean bWan;
-            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bWan);
+            Boolean bLan;
+            ServerAddress = Shared.ServerURL(iol, bLanip, Shared.RemoteIP, out bLan);
 
             Jsinit += "var SERVERADDRESS=\"" + ServerAddress + "\";var AUTH=\"" + iol.AuthenticationCode + "\";";
 

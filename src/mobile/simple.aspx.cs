@@ -2,9 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 
-using
-
- iSpyCentralDA;
+using iSpyCentralDA;
 
 namespace iSpyCentral.mobile
 {

@@ -110,7 +110,7 @@ namespace iSpyCentral.mobile
             pnlNewConnection.Visible = false;
             pnlConnected.Visible = true;
 
-            var s1 = new StringBuilder("");
+            var sbServer = new StringBuilder("");
 
             //subscribed
 
@@ -125,28 +125,28 @@ namespace iSpyCentral.mobile
             }
 
             connectedEntries = connectedEntries.OrderBy(p=>p.ComputerName).ToList();
-            s1.Append("[");
+            sbServer.Append("[");
             foreach (var iol in connectedEntries)
             {
-                s1.Append("{ section: \"");
-                s1.Append(HttpUtility.JavaScriptStringEncode(iol.ComputerName));
-                s1.Append("\", id: ");
-                s1.Append(iol.Port);
-                s1.Append(", rowItems: [");
+                sbServer.Append("{ section: \"");
+                sbServer.Append(HttpUtility.JavaScriptStringEncode(iol.ComputerName));
+                sbServer.Append("\", id: ");
+                sbServer.Append(iol.Port);
+                sbServer.Append(", rowItems: [");
 
-                s1.Append(FormatConnect(iol, true, bLanip, u));
-                s1.Append("]},");
+                sbServer.Append(FormatConnect(iol, true, bLanip, u));
+                sbServer.Append("]},");
             }
-            if (s1.Length > 1)
-                s1.Remove(s1.Length - 1, 1);
-            s1.Append("]");
+            if (sbServer.Length > 1)
+                sbServer.Remove(sbServer.Length - 1, 1);
+            sbServer.Append("]");
 
             if (connectedEntries.Count > 1)
                 ServerAddress = connectedEntries.Count + " Servers";
 
             JsWatchInit = JsWatchInit.Trim(',');
 
-            Objects = s1.ToString();
+            Objects = sbServer.ToString();
             JsPorts = JsPorts.Trim(',');
             db.Dispose();
 
@@ -157,7 +157,7 @@ namespace iSpyCentral.mobile
         private string FormatConnect(ObjectList iol, bool subscribed, bool bLanip, User u)
         {
           
-            var l = new StringBuilder("");
+            var sb = new StringBuilder("");
 
             Jsinit += "var port_" + iol.Port + "=\"" + iol.AuthenticationCode + "\";";
             JsPorts += iol.Port + ",";
@@ -167,12 +167,12 @@ namespace iSpyCentral.mobile
 
             Jsinit += "var server_" + iol.Port + "=\"" + ServerAddress + "\";";
             Jsinit += "var server_" + iol.Port + "_lan=" + bLan.ToString().ToLower() + ";";
-            string pcn = "port " + iol.Port;
+            string computerName = "port " + iol.Port;
             if (!String.IsNullOrEmpty(iol.ComputerName))
-                pcn = iol.ComputerName;
+                computerName = iol.ComputerName;
 
-            pcn = HttpUtility.JavaScriptStringEncode(pcn);
-            Jsinit += "var name_" + iol.Port + "=\"" + pcn + "\";";
+            computerName = HttpUtility.JavaScriptStringEncode(computerName);
+            Jsinit += "var name_" + iol.Port + "=\"" + computerName + "\";";
 
 
             if (iol.ObjectList1 == null)
@@ -190,7 +190,7 @@ namespace iSpyCentral.mobile
             string[] cfglines = iol.ObjectList1.Trim('\n').Split('\n');
 
 
-            var l1 = new List<ItemConfig>();
+            var configs = new List<ItemConfig>();
 
             foreach (string t in cfglines)
             {
@@ -203,7 +203,7 @@ namespace iSpyCentral.mobile
                         bool active = Convert.ToBoolean(config[2]);
                         string name = config[3];
                         string groups = config.Length >= 7 ? config[6] : "";
-                        int ptz = -1;
+                        int micpairid = -1;
                         if (_isAccess && !CheckAccess(groups))
                             continue;
                         if (config.Length >= 9)
@@ -221,15 +221,15 @@ namespace iSpyCentral.mobile
                             return "";
                         }
                         int objectId = Convert.ToInt32(config[1]);
-                        int pairid = -1;
+                        int ptz = -1;
                         if ((config.Length >= 8) && (objectType == 2))
                         {
-                            pairid = Convert.ToInt32(config[7]);
+                            ptz = Convert.ToInt32(config[7]);
 
                             if (config.Length >= 10)
-                                ptz = Convert.ToInt32(config[9]);
+                                micpairid = Convert.ToInt32(config[9]);
                     }
-                        l1.Add(new ItemConfig(objectType, objectId, active, name, groups, pairid, talk, ptz, iol.Port));
+                        configs.Add(new ItemConfig(objectType, objectId, active, name, groups, ptz, talk, micpairid, iol.Port));
 
                         Jsinit += "var name_"+iol.Port+"_" + objectType + "_" + objectId + "=\"" + HttpUtility.JavaScriptStringEncode(name) + "\";";
 
@@ -237,13 +237,13 @@ namespace iSpyCentral.mobile
                 }
             }
 
-            foreach (var cfg in l1)
+            foreach (var cfg in configs)
             {
                 {
-                    if ((cfg.ObjectType == 1) && (l1.Count(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId)) > 0))
+                    if ((cfg.ObjectType == 1) && (configs.Count(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId)) > 0))
                     {
-                        var cfgm = l1.First(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId));
-                        Jsinit += "var pair_" + iol.Port + "_1_" + cfg.ObjectId + "=" + cfgm.ObjectId + ";";
+                        var camera = configs.First(p => (p.ObjectType == 2) && (p.Micpairid == cfg.ObjectId));
+                        Jsinit += "var pair_" + iol.Port + "_1_" + cfg.ObjectId + "=" + camera.ObjectId + ";";
                         continue;
                     }
 
@@ -264,26 +264,26 @@ namespace iSpyCentral.mobile
                     }
 
 
-                    l.Append("{name: \"");
-                    l.Append(HttpUtility.JavaScriptStringEncode(cfg.Name));
+                    sb.Append("{name: \"");
+                    sb.Append(HttpUtility.JavaScriptStringEncode(cfg.Name));
 
-                    l.Append("\",type: ");
-                    l.Append(cfg.ObjectType);
-                    l.Append(",id: ");
-                    l.Append(cfg.ObjectId);
-                    l.Append(",online: ");
-                    l.Append(cfg.Active.ToString().ToLower());
-                    l.Append(",port: ");
-                    l.Append(cfg.Port);
-                    l.Append(",PTZ: ");
-                    l.Append(cfg.PTZ);
-                    l.Append(",color:\"#fff\",thumbURL:\"");
-                    l.Append(thumb);
-                    l.Append("\",events: []},");
+                    sb.Append("\",type: ");
+                    sb.Append(cfg.ObjectType);
+                    sb.Append(",id: ");
+                    sb.Append(cfg.ObjectId);
+                    sb.Append(",online: ");
+                    sb.Append(cfg.Active.ToString().ToLower());
+                    sb.Append(",port: ");
+                    sb.Append(cfg.Port);
+                    sb.Append(",PTZ: ");
+                    sb.Append(cfg.PTZ);
+                    sb.Append(",color:\"#fff\",thumbURL:\"");
+                    sb.Append(thumb);
+                    sb.Append("\",events: []},");
                 }
             }
 
-            return l.ToString().Trim(',');
+            return sb.ToString().Trim(',');
 
         }
 
@@ -292,15 +292,15 @@ namespace iSpyCentral.mobile
             if (_accessMask.Count == 0)
                 return true;
 
-            var r = false;
+            var canAccess = false;
 
             if (!String.IsNullOrEmpty(groups))
             {
                 groups = groups.Replace("&comma;", ",");
-                r = groups.ToLower().Trim().Split(',').Where(s => s.Trim() != "").
+                canAccess = groups.ToLower().Trim().Split(',').Where(s => s.Trim() != "").
                     Any(s => _accessMask.Contains(s.Trim()));
             }
-            return r;
+            return canAccess;
         }
     }
 }

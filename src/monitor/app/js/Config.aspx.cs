@@ -52,8 +52,8 @@ namespace iSpyCentral.monitor.app.js
                         switch (Request.QueryString["subset"])
                         {
                             case "accessPermissions":
-                                var z2 = db.Accesses.Where(p => p.FromUserID == SessionObject.UserId);
-                                foreach (var ai in z2)
+                                var accesses = db.Accesses.Where(p => p.FromUserID == SessionObject.UserId);
+                                foreach (var ai in accesses)
                                 {
                                     Output +=
                                         string.Format(
@@ -64,12 +64,12 @@ namespace iSpyCentral.monitor.app.js
                                 }
                                 break;
                             case "reauth":
-                                var z3 = db.ObjectLists.Where(p => p.UserID == SessionObject.UserId).ToList();
+                                var servers = db.ObjectLists.Where(p => p.UserID == SessionObject.UserId).ToList();
                                 int id = Convert.ToInt32(Request.QueryString["id"]);
-                                var sr = z3.FirstOrDefault(p => p.ID == id);
-                                if (sr != null)
+                                var server = servers.FirstOrDefault(p => p.ID == id);
+                                if (server != null)
                                 {
-                                    Output += string.Format("{{\"auth\":\"{0}\"}}", sr.AuthenticationCode);
+                                    Output += string.Format("{{\"auth\":\"{0}\"}}", server.AuthenticationCode);
                                 }
                                 else
                                 {
@@ -89,11 +89,9 @@ namespace iSpyCentral.monitor.app.js
                     Subscribed = "true";
 
                     ConnectedServers = RenderServers(SessionObject.UserId);
-                    bool ep = us.EnableReset;
-                    const string pd = "false";
                     AccountType = "Active";
 
-                    AccountDetails = string.Format("{{\"username\":\"{0}\",\"email\":\"{1}\",\"enablePasswordReset\":{2},\"mobileNumber\":\"{3}\",\"timeZone\":{4},\"id\":{5},\"ident\":\"{6}\",\"prePay\":{7}}}", Extensions.JSSafe(us.Username), Extensions.JSSafe(us.EmailAddress), ep.ToString().ToLowerInvariant(), Extensions.JSSafe(us.MobileNumber), us.TimeZone, us.UserID, us.UserIdent, pd);
+                    AccountDetails = string.Format("{{\"username\":\"{0}\",\"email\":\"{1}\",\"enablePasswordReset\":{2},\"mobileNumber\":\"{3}\",\"timeZone\":{4},\"id\":{5},\"ident\":\"{6}\",\"prePay\":{7}}}", Extensions.JSSafe(us.Username), Extensions.JSSafe(us.EmailAddress), us.EnableReset.ToString().ToLowerInvariant(), Extensions.JSSafe(us.MobileNumber), us.TimeZone, us.UserID, us.UserIdent, "false");
 
 
                     //access permissionslist
@@ -107,13 +105,12 @@ namespace iSpyCentral.monitor.app.js
 
                     foreach (Access ai in access)
                     {
-                        DateTime ftt = Shared.CurrentDate.AddMinutes(-10);
-                        var rr = Shared.ObjectLists.Where(p => p.UserID == ai.FromUserID && p.IsConnected == true && p.LastConnected > ftt).OrderByDescending(p => p.LastConnected).ToList();
-                        bool ptz = false;
-                        var enabled = rr.Any(p => p.IsConnected);
+                        DateTime dtRef = Shared.CurrentDate.AddMinutes(-10);
+                        var servers = Shared.ObjectLists.Where(p => p.UserID == ai.FromUserID && p.IsConnected == true && p.LastConnected > dtRef).OrderByDescending(p => p.LastConnected).ToList();
+                        var enabled = servers.Any(p => p.IsConnected);
                         if (ai.FromUserID != SessionObject.UserId)
                         {
-                            AccessServers += string.Format("{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"online\":{5}}},", Extensions.JSSafe(ai.EmailAddress), ai.ID, ai.ReadOnly.ToString().ToLowerInvariant(), ptz.ToString().ToLowerInvariant(), Extensions.JSSafe(ai.AccessMask), enabled.ToString().ToLowerInvariant());
+                            AccessServers += string.Format("{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"online\":{5}}},", Extensions.JSSafe(ai.EmailAddress), ai.ID, ai.ReadOnly.ToString().ToLowerInvariant(), "false", Extensions.JSSafe(ai.AccessMask), enabled.ToString().ToLowerInvariant());
 
                             ConnectedServers += RenderServers(ai.FromUserID, ai);
                         }
@@ -125,7 +122,7 @@ namespace iSpyCentral.monitor.app.js
                                     "{{\"email\":\"{0}\",\"id\":{1},\"readOnly\":{2},\"ptz\":{3},\"accessMask\":\"{4}\",\"ident\":\"{5}\",\"online\":{6}}},",
                                     Extensions.JSSafe(ai.EmailAddress), ai.ID,
                                     ai.ReadOnly.ToString().ToLowerInvariant(),
-                                    ptz.ToString().ToLowerInvariant(),
+                                    "false",
                                     Extensions.JSSafe(ai.AccessMask), ai.Ident, enabled.ToString().ToLowerInvariant());
                         }
                     }
@@ -142,41 +139,35 @@ namespace iSpyCentral.monitor.app.js
             return (i > 0 ? desc.Substring(i + 1).Trim(')') : desc);
         }
 
-        private string RenderServers(int userID, Access ia = null)
+        private string RenderServers(int userID, Access access = null)
         {
-            string ConnectedServers = "";
+            string servers = "";
 
             var ol = Shared.ObjectLists.Where(p => p.UserID == userID && p.IsConnected == true && p.LastConnected > Shared.CurrentDate.AddMinutes(-10)).OrderByDescending(p => p.LastConnected).ToList();
 
 
 
-            int iid = -1;
-            if (ia != null)
-                iid = ia.ID;
-            foreach (iSpyCentralDA.ObjectList ObjectList in ol)
+            int accessId = -1;
+            if (access != null)
+                accessId = access.ID;
+            foreach (iSpyCentralDA.ObjectList server in ol)
             {
-                string url = (ObjectList.OverrideURL ?? "").Trim();
+                string url = (server.OverrideURL ?? "").Trim();
                 if (url != "" && !url.EndsWith("/"))
                     url += "/";
-                bool useLAN = true;
-                string s = "iSpy";
-                bool b = ObjectList.Loopback;
-
-                string lanip = useLAN.ToString().ToLowerInvariant();
-
-                ConnectedServers +=
+                servers +=
                     string.Format(
                         "{{\"name\":\"{0}\",\"wanPort\":{1},\"lanPort\":{2},\"overrideURL\":\"{3}\",\"version\":\"0\",\"ssl\":{4},\"connected\":{5},\"loopback\":{6},\"auth\":\"{7}\",\"serverIP\":\"{8}\",\"localIP\":\"{9}\",\"useLANIP\":true,\"clientIP\":\"{10}\",\"connectionFailed\":false,\"iSpyAccessID\":{11},\"subscribed\":true,\"platform\":\"{12}\",\"latestVersion\":\"0\",\"updateAvailable\":false,\"notify\":false,\"hasExtendedAPI\":{13},\"include\":{14},\"ServerID\":{15}}},",
-                        Extensions.JSSafe(ObjectList.ComputerName), ObjectList.Port, ObjectList.Internal_Port, Extensions.JSSafe(url),
+                        Extensions.JSSafe(server.ComputerName), server.Port, server.Internal_Port, Extensions.JSSafe(url),
                         Request.IsSecureConnection.ToString().ToLowerInvariant(),
-                        ObjectList.IsConnected.ToString().ToLowerInvariant(), b.ToString().ToLowerInvariant(),
-                        ObjectList.AuthenticationCode, Extensions.JSSafe(ObjectList.IPAddress), Extensions.JSSafe(ObjectList.Internal_IPAddress),
-                        Extensions.RemoteIP(HttpContext.Current), iid.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        s, lanip, lanip,
-                        ObjectList.ID.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        server.IsConnected.ToString().ToLowerInvariant(), server.Loopback.ToString().ToLowerInvariant(),
+                        server.AuthenticationCode, Extensions.JSSafe(server.IPAddress), Extensions.JSSafe(server.Internal_IPAddress),
+                        Extensions.RemoteIP(HttpContext.Current), accessId.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        "iSpy", "true", "true",
+                        server.ID.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            return ConnectedServers;
+            return servers;
 
         }
 

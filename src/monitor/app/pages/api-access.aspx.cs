@@ -36,13 +36,13 @@ namespace iSpyCentral.monitor.app.pages
                 }
                 AppName = api.Name;
                 Apiid = api.Id;
-                var u = DAL.ApiPermissions.FirstOrDefault(p => p.UserID == SessionObject.UserId && p.APIAccessID == api.Id);
-                if (u == null)
+                var permission = DAL.ApiPermissions.FirstOrDefault(p => p.UserID == SessionObject.UserId && p.APIAccessID == api.Id);
+                if (permission == null)
                 {
                     return;
                 }
-                Token = u.Token;
-                PermissionID = u.Id;
+                Token = permission.Token;
+                PermissionID = permission.Id;
             }
             else
             {
